@@ -1,0 +1,39 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace XnaGame {
+    class OptionsMenu : PauseMenuScreen {
+        public OptionsMenu () : base (Strings.PauseMenuOptions) {
+            Font = GameApp.Instance.Res.FontMenu;
+            var opts = GameApp.Instance.GData.Options;
+
+            AddMenuEntry (Strings.OptionsMenuControls, ControlsSelected);
+            AddMenuEntry (Strings.OptionsMenuGameplay, GameplaySelected);
+            AddMenuEntry (Strings.OptionsMenuSound, SoundSelected);
+            // Back uses the same handler as cancel, so options are saved either way.
+            AddMenuEntry (Strings.InfoBack, OnCancel);
+            
+            menuInfo.Add (new MenuInfo (Strings.InfoSelect, 0, Vector2.Zero));
+            menuInfo.Add (new MenuInfo (Strings.InfoBack, 1, Vector2.Zero));
+            MenuInfo.CenterPositions (menuInfo, GameApp.Instance.GraphicsDevice.Viewport.Width / 2, 0);
+        }
+
+        void GameplaySelected (object sender, PlayerIndexEventArgs e) {
+            ScreenManager.AddScreen (new GameplayPauseOptions (), e.PlayerIndex);
+        }
+
+        void ControlsSelected (object sender, PlayerIndexEventArgs e) {
+            ScreenManager.AddScreen (new Controls (1), e.PlayerIndex);
+        }
+
+        void SoundSelected (object sender, PlayerIndexEventArgs e) {
+            ScreenManager.AddScreen (new SoundOptions (), e.PlayerIndex);
+        }
+
+        protected override void OnCancel (PlayerIndex playerIndex) {
+            // Options are saved whenever this menu closes.
+            AppInstance.GData.Options.Save ();
+            Close ();
+        }
+    }
+}
