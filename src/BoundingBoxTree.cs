@@ -236,9 +236,8 @@ namespace XnaGame
 
             int meshindex = Volumes[index].MeshIndex;
 
-            // Index 0 is never swapped, so deleting it with more than one volume just drops the
-            // last entry from the count.
-            if (index > 0)
+            // The volume is swapped with the last active one, index 0 included.
+            if (index >= 0)
             {
                 VolumeBox temp = Volumes[index];
                 Volumes[index] = Volumes[VolumeCount - 1];
@@ -319,9 +318,8 @@ namespace XnaGame
                     if (CollisionRay.BoundingBox(ref r, lines[i].Length, ref VisualLevel[levelCount].BB))
                     {
                         // Only the lowest level hit by each line counts, and every level at or
-                        // above it fades. The value is not reset between lines, so the last line
-                        // with a hit decides the outcome.
-                        maxVisual = levelCount;
+                        // above the lowest one hit by any line fades.
+                        maxVisual = Math.Min(maxVisual, levelCount);
                         break;
                     }
                 }

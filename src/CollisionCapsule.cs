@@ -51,10 +51,14 @@ namespace XnaGame {
             // The swept capsule passes above or below the other one, so only the end caps can
             // touch.
             if (top.Y < A2.Y) {
-                return CollisionSphere.Sphere(B1, velocity, R1, A2, R2);
+                if (!CollisionSphere.Sphere(B1, velocity, R1, A2, R2)) return false;
+                CollisionManager.CData.sphereIndex = 1;
+                return true;
             }
             if (bottom.Y > B2.Y) {
-                return CollisionSphere.Sphere(A1, velocity, R1, B2, R2);
+                if (!CollisionSphere.Sphere(A1, velocity, R1, B2, R2)) return false;
+                CollisionManager.CData.sphereIndex = 0;
+                return true;
             }
 
             var tempA2 = A2;

@@ -114,11 +114,12 @@ namespace XnaGame
                 }
 
                 // Characters are tested as upright cylinders of their hit radius, not by their
-                // triangles.
+                // triangles. A nearer character replaces a geometry hit, tag included.
                 if (CollisionSphere.IZCylinder(ref position, radius, ref vector,
                     ref posNext, ref sphereTree.Center, sphereTree.HitRadius))
                 {
                     CollisionManager.CData.xobject = xobj2;
+                    CollisionManager.CData.tag = i;
                 }
             }
         }

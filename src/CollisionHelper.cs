@@ -145,16 +145,15 @@ namespace XnaGame
                 throw new Exception("Model uses 32-bit indices, which are not supported.");
 
             // Obtain indexes
-            short[] indexes = new short[meshPart.PrimitiveCount * 3];
+            ushort[] indexes = new ushort[meshPart.PrimitiveCount * 3];
             // The start offset is in bytes, and each 16-bit index takes 2 bytes.
-            meshPart.IndexBuffer.GetData<short>(meshPart.StartIndex * 2, indexes, 0, meshPart.PrimitiveCount * 3);
+            meshPart.IndexBuffer.GetData<ushort>(meshPart.StartIndex * 2, indexes, 0, meshPart.PrimitiveCount * 3);
             TriangleData[] meshTriangles = new TriangleData[meshPart.PrimitiveCount];
 
             // Extract triangle indices
             for (int i = 0; i < meshTriangles.Length; i++)
             {
-                // A negative short, meaning an index above 32767, would give a wrong vertex index
-                // here.
+                // Unsigned, so indices above 32767 stay positive.
                 meshTriangles[i].V0 = indexes[i * 3] + oldVerticesCount;
                 meshTriangles[i].V1 = indexes[i * 3 + 1] + oldVerticesCount;
                 meshTriangles[i].V2 = indexes[i * 3 + 2] + oldVerticesCount;

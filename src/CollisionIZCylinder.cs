@@ -25,10 +25,11 @@ namespace XnaGame {
             if (top.Y < acylbot.Y || bottom.Y > acyltop.Y+.2f) {
                 return false;
             }
-            // Flattens C2 to the hit height so the contact normal is horizontal. C2 is passed by
-            // ref, so the caller's vector changes.
-            C2.Y = col.Y;
-            var contactPoint = col + Vector3.Normalize(C2 - col) * R1;
+            // A copy of C2 is flattened to the hit height so the contact normal is horizontal; the
+            // caller's vector stays as it is.
+            Vector3 flat = C2;
+            flat.Y = col.Y;
+            var contactPoint = col + Vector3.Normalize(flat - col) * R1;
             if (!CollisionManager.CData.collisionFound || (distance < CollisionManager.CData.nearestDistance)) {
                 CollisionManager.CData.nearestDistance = distance;
                 CollisionManager.CData.intersectionPoint = contactPoint;

@@ -60,9 +60,10 @@ namespace XnaGame {
             if (col.Y < bottom.Y || col.Y > top.Y) {
                 return false;
             }
-            // C2 is a ref argument; moving its Y to the hit height changes the caller's vector.
-            C2.Y = col.Y;
-            Vector3 normal = Vector3.Normalize(C2 - col);
+            // A copy of C2 is moved to the hit height; the caller's vector stays as it is.
+            Vector3 flat = C2;
+            flat.Y = col.Y;
+            Vector3 normal = Vector3.Normalize(flat - col);
             var contactPoint = col + normal * radius;
             if (!CollisionManager.CData.collisionFound || (distance < CollisionManager.CData.nearestDistance)) {
                 CollisionManager.CData.nearestDistance = distance;

@@ -224,12 +224,13 @@ namespace XnaGame
         {
             float f = Vector3.Dot(v0, v1);
             float len = v0.Length() * v1.Length();
-            // If either vector has zero length, the raw dot product is passed to Acos.
+            // If either vector has zero length, the raw dot product is passed to Acos. Rounding can
+            // take the cosine just past ±1, so it is clamped.
             if (len != 0f)
             {
                 f /= len;
             }
-            return (float)Math.Acos((double)f);
+            return (float)Math.Acos((double)MathHelper.Clamp(f, -1f, 1f));
         }
 
         public static float VectorsAngle(ref Vector2 v0, ref Vector2 v1)
@@ -242,7 +243,7 @@ namespace XnaGame
             {
                 f /= len;
             }
-            return (float)Math.Acos((double)f);
+            return (float)Math.Acos((double)MathHelper.Clamp(f, -1f, 1f));
         }
     }
 }

@@ -16,7 +16,8 @@ namespace XnaGame.Tests
         }
 
         // A town's buildings collide through their mesh-name tags: [BK][H00] walls stop gunmen and
-        // bullets, and an [H01] pane is glass, whose shot deletes its volume and with it its visual.
+        // bullets, and an [H01] pane is glass, whose shot deletes its volume and with it its visual;
+        // deleting the first volume removes that one, as with any other.
         [Fact]
         public void EveryBuildingHasBlockingWallsAndGlassThatBreaks()
         {
@@ -32,6 +33,11 @@ namespace XnaGame.Tests
                     int visuals = tree.VisualLevel.Sum(l => l.Count);
                     tree.DeleteVolume(Array.FindIndex(volumes, v => !v.Block && v.HitValue == 1));
                     Assert.Equal(visuals - 1, tree.VisualLevel.Sum(l => l.Count));
+
+                    tree = new BoundingBoxTree(game.Res.Building[part], Matrix.Identity);
+                    tree.DeleteVolume(0);
+                    Assert.Equal(volumes.Skip(1).Select(v => v.MeshIndex).OrderBy(i => i),
+                        tree.Volumes.Take(tree.VolumeCount).Select(v => v.MeshIndex).OrderBy(i => i));
                 }
             });
         }

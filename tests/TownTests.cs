@@ -332,11 +332,36 @@ namespace XnaGame.Tests
                 f.Do(() => { Assert.Equal(count + 1, Pool.Count); Assert.IsType<SupplyBox>(Pool.Item[count]); });
                 HoldUntil(() => Pool.Count == count, Keys.W);
                 f.Do(() => Assert.True(Player.Ammo45 + Player.FAK > supplies));
+
+                // Another outlaw in the line of sight, a wall just behind the player: the outlaw
+                // still takes the player for his target.
+                GunmanAI watcher = (GunmanAI)Pool.Item[6];
+                f.Do(() =>
+                {
+                    Front(out Vector3 pane, out Vector3 front, out Vector3 wall);
+                    Place(Player, wall + front * 100, front);
+                    Place(listener, wall + front * 200, front);
+                    listener.Collider = true;
+                    Place(watcher, wall + front * 400, -front);
+                    Wake(watcher);
+                });
+                f.Until(() => watcher.Target == Player);
             }
             finally
             {
                 f.ToMainMenu();
             }
+        }
+
+        // Outlaws aim by the angle between two vectors, which is 0 for a vector and itself
+        // however the cosine rounds.
+        [Fact]
+        public void TheAngleBetweenAVectorAndItselfIsZero()
+        {
+            Vector3 v = new Vector3(-1.4591622f, 4.4386225f, -3.9873354f);
+            Vector2 w = new Vector2(-0.30455685f, -1.3978312f);
+            Assert.Equal(0, XMath.VectorsAngle(v, v));
+            Assert.Equal(0, XMath.VectorsAngle(ref w, ref w));
         }
 
         // The limits: X at full health spends no kit, a crate tops the belt up to 99 at most, and
