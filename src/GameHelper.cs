@@ -451,8 +451,14 @@ namespace XnaGame
         {
             // Writes to the working directory and overwrites any existing file.
             Stream stream = new FileStream("PlayerPic.png", FileMode.Create);
-            GameApp.Instance.Res.PlayerPic.SaveAsPng(stream, 256, 256);
-            stream.Close();
+            try
+            {
+                GameApp.Instance.Res.PlayerPic.SaveAsPng(stream, 256, 256);
+            }
+            finally
+            {
+                stream.Close();
+            }
         }
         #endregion
     }

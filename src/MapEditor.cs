@@ -342,6 +342,7 @@ namespace XnaGame
                     selectionFade[i] = Math.Max(selectionFade[i] - fadeSpeed, 0);
                 }
             }
+            startFade = Math.Min(startFade + fadeSpeed, 1);
         }
 
         private void DrawNumber(SpriteBatch spriteBatch, Vector2 position, int number, int digits, Color color)
@@ -418,7 +419,6 @@ namespace XnaGame
 
             if (!active)
             {
-                // startFade is never set here, so the pulse term stays at its default.
                 float scale = (1 + pulsate * 0.1f * startFade);
                 GameApp.Instance.Res.ButtonGBS.Draw(spriteBatch, position,
                     Color.White * TransitionAlpha,

@@ -192,6 +192,10 @@ namespace XnaGame {
         public PlayerData (Vector3 position, float angle) : base (position, angle) {
         }
 
+        public PlayerData Clone () {
+            return (PlayerData)MemberwiseClone ();
+        }
+
         /// <summary>
         /// The read order must match SaveData: player fields, stats, then the gunman features.
         /// </summary>

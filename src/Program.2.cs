@@ -590,8 +590,8 @@ public class GameData
                     this.Player[p].Score > this.HiScores[this.HiScores.Count - 1].Player.Score)
                 {
                     ScoreData hiScore = new ScoreData();
-                    // The entry stores the PlayerData object itself, not a copy.
-                    hiScore.Player = this.Player[p];
+                    // The entry stores a copy, so later changes to the player leave it as it is.
+                    hiScore.Player = this.Player[p].Clone();
                     hiScore.Killed = killed;
                     hiScore.Difficulty = this.Difficulty;
                     hiScore.Tour = this.Tour;

@@ -156,8 +156,14 @@ namespace XnaGame
 				XmlSerializer serializer = new XmlSerializer(data.GetType());
 				// Replaces the caller's object with the deserialized one; data must not be null,
 				// because its type picks the serializer.
-				data = serializer.Deserialize(file);
-				file.Close();
+				try
+				{
+					data = serializer.Deserialize(file);
+				}
+				finally
+				{
+					file.Close();
+				}
 				container.Dispose();
 				return true;
 			}
@@ -188,8 +194,14 @@ namespace XnaGame
 				Stream file = container.CreateFile(filename);
 
 				XmlSerializer serializer = new XmlSerializer(data.GetType());
-				serializer.Serialize(file, data);
-				file.Close();
+				try
+				{
+					serializer.Serialize(file, data);
+				}
+				finally
+				{
+					file.Close();
+				}
 				container.Dispose();
 				return true;
 			}
@@ -226,7 +238,9 @@ namespace XnaGame
 				}
 				catch
 				{
+					// Reported as a failed load below.
 					file.Close();
+					throw;
 				}
 
 				// Load is done
@@ -265,7 +279,9 @@ namespace XnaGame
 				}
 				catch
 				{
+					// Reported as a failed save below.
 					file.Close();
+					throw;
 				}
 				file.Close();
 				if (container != null)

@@ -420,7 +420,8 @@ namespace XnaGame.Tests
         }
 
         // Best first, at most 8; on equal scores a survivor goes first, then the quicker of two
-        // alike; no score, or one not above a full table's last, stays out. The table is saved.
+        // alike; no score, or one not above a full table's last, stays out. The table is saved,
+        // and a new game's reset of the players leaves it as it is.
         [Fact]
         public void HighScoresKeepTheBestEightWithTiesToSurvivorsThenTheQuicker()
         {
@@ -438,15 +439,19 @@ namespace XnaGame.Tests
                 data.UpdateHiScores(false);
                 data.Player = new[] { killedTie, Scored(10, 1), quickerKilled, null };
                 data.UpdateHiScores(true);
+                data.ResetPlayers();
                 saved = new GameData();
                 saved.LoadHiScores();
             });
-            Assert.Equal(new[] { a, survivor, quickerKilled, b, quicker, c, killedTie, d }, data.HiScores.Select(h => h.Player));
+            // a, survivor, quickerKilled, b, quicker, c, killedTie, d
+            Assert.Equal(new[] { "900 50", "500 99", "500 5", "500 10", "400 20", "400 30", "400 1", "300 30" },
+                data.HiScores.Select(h => h.Player.Score + " " + h.Player.Stats.Time.TotalSeconds));
             Assert.Equal(data.HiScores.Select(h => h.Player.Score + " " + h.Killed), saved.HiScores.Select(h => h.Player.Score + " " + h.Killed));
         }
 
         // SaveData and LoadData in step: players present and absent, towns in every state, the
-        // header the slot list reads, and a second save byte for byte after the time.
+        // header the slot list reads, and a second save byte for byte after the time. A cut-off
+        // save does not load, and a save that fails on the way is reported.
         [Fact]
         public void ASavedCampaignReadsBackFieldForField()
         {
@@ -476,6 +481,12 @@ namespace XnaGame.Tests
             Assert.Equal(0, loaded.CityList[5].Outlaws);
             Assert.Equal(new[] { 1, 2, 4, 1, 20 }, new[] { header.Tour, header.Difficulty, header.CitySelected, header.CityCompleted, header.CityCount });
             Assert.Equal(new[] { false, true, false, true }, header.Player.Select(p => p != null));
+            File.WriteAllBytes(SaveFile(4), File.ReadAllBytes(SaveFile(3)).Take(100).ToArray());
+            fixture.Do(() =>
+            {
+                Assert.False(new GameData().LoadGame(4));
+                Assert.False(game.StorageManager.SaveFile(Global.ContainerName, Global.FilenameSave(4), stream => throw new IOException()));
+            });
             File.Delete(SaveFile(3));
             File.Delete(SaveFile(4));
         }
