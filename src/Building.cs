@@ -15,6 +15,7 @@ namespace XnaGame
         public float angleY;
         int horseTTCount;
         HorseTT[] horseTT = new HorseTT[2];
+        Vector3[] colors = new Vector3[2];
 
         public Building()
         {
@@ -40,6 +41,8 @@ namespace XnaGame
                     new Vector3(-180f, 0f, 510f));
 
             // Change color for dinamic lights
+            colors[0] = data.ColorInt;
+            colors[1] = data.ColorExt;
             for (int ph = 0; ph < model.Meshes.Count; ph++)
             {
                 ModelMesh mesh = model.Meshes[ph];
@@ -47,11 +50,13 @@ namespace XnaGame
                 {
                     XBasicEffect effect = (XBasicEffect)mesh.Effects[m];
                     // Magenta and yellow diffuse colours act as markers, replaced by the interior
-                    // and exterior colours from the data. This changes the shared model effects.
+                    // and exterior colours from the data. The model's effects are shared by every
+                    // building made from it, so the marker is kept in the effect's Tag and each
+                    // building sets its own colour when it draws.
                     if (effect.DiffuseColor == new Vector3(1f, 0f, 1f))
-                        effect.DiffuseColor = data.ColorInt;
+                        effect.Tag = 0;
                     if (effect.DiffuseColor == new Vector3(1f, 1f, 0f))
-                        effect.DiffuseColor = data.ColorExt;
+                        effect.Tag = 1;
                 }
             }
         }
@@ -79,6 +84,8 @@ namespace XnaGame
                         // back to opaque.
                         if (effect.Alpha < 1f)
                             effect.Alpha = 1f;
+                        if (effect.Tag is int marker)
+                            effect.DiffuseColor = colors[marker];
                         effect.SetTechnique(ref worldMatrix, ref viewProj, technique);
                     }
                     mesh.Draw();
@@ -114,6 +121,8 @@ namespace XnaGame
                     foreach (XBasicEffect effect in mesh.Effects)
                     {
                         effect.Alpha = alpha;
+                        if (effect.Tag is int marker)
+                            effect.DiffuseColor = colors[marker];
                         effect.SetTechnique(ref worldMatrix, ref viewProj, technique);
                     }
                     mesh.Draw();

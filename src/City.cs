@@ -578,7 +578,8 @@ namespace XnaGame
                 }
                 int type = building / 100;
                 int num3 = building - type * 100;
-                width2 = Const.BuildingWidth[num3, 1];
+                // Type 0 stands alone and takes column 0, as SelectBuilding budgeted it.
+                width2 = Const.BuildingWidth[num3, type > 0 ? 1 : 0];
                 start += width2/2;
                 if (isOrientX)
                 {

@@ -123,9 +123,8 @@ namespace XnaGame
             double time = gameTime.TotalGameTime.TotalSeconds;
 
             float pulsate = (float)Math.Sin(time * 8) + 1;
-            // fade adds total game time, not elapsed time, so it reaches 1.0 almost immediately
-            // once the game has run for more than a quarter second.
-            fade = Math.Min(fade + ((float)time * 4), 1.0f);
+            // fade reaches 1.0 a quarter second after the popup opens.
+            fade = Math.Min(fade + ((float)gameTime.ElapsedGameTime.TotalSeconds * 4), 1.0f);
             // fadeScale ranges from 0 to 0.1 (pulsate 0..2 times 0.05), added to the 0.25 star
             // scale for increased abilities.
             fadeScale = pulsate * 0.05f * fade;

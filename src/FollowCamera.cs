@@ -58,10 +58,11 @@ namespace XnaGame {
             LookAt     = target;
             desiredPosition = LookAt + positionOffset;
             Position        = desiredPosition;
-            View            = Matrix.CreateLookAt(Position, LookAt, Up);
 
             Radius     = radius;
             UpdatePositionOffset();
+            // The eye sits on the target, so the view looks from where it is heading.
+            View            = Matrix.CreateLookAt(LookAt + positionOffset, LookAt, Up);
         }
 
         public void SetPosition(float radius, float azimuth, float zenith) {

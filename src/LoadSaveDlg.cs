@@ -283,7 +283,7 @@ namespace XnaGame
             spriteBatch.Begin();
             spriteBatch.Draw(background, frameBk, Color.White * TransitionAlpha);
             Vector2 framePos = new Vector2(device.Viewport.Width / 2, frameBk.Top);
-            DrawText.Shadowed(spriteBatch, AppInstance.Res.FontInfo, title, framePos + new Vector2(0, 64), Const.DarkBrown * TransitionAlpha, 1.2f, (int)DrawTextFlags.JustifyLeft);
+            DrawText.Shadowed(spriteBatch, AppInstance.Res.FontInfo, title, framePos + new Vector2(0, 64), Const.DarkBrown * TransitionAlpha, 1.2f, (int)DrawTextFlags.JustifyCenter);
             // slot entries
             if (!flagReadSlots)
             {

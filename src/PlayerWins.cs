@@ -133,9 +133,8 @@ namespace XnaGame
 
             double time = gameTime.TotalGameTime.TotalSeconds;
 
-            // The fade grows with total game time rather than frame time, so it is already at 1
-            // after the first frames of a long session.
-            fade = Math.Min(fade + (float)time * 8.0f, 1.0f);
+            // The fade grows with frame time and reaches 1 an eighth of a second after opening.
+            fade = Math.Min(fade + (float)gameTime.ElapsedGameTime.TotalSeconds * 8.0f, 1.0f);
 
             // Pulse between 0 and 0.2 scale at 8 radians per second, damped by the fade.
             fadeScale = ((float)Math.Sin(time * 8f) + 1.0f) * 1.0f * 0.1f * fade;

@@ -838,7 +838,9 @@ public class SpringCamera : CameraBase
         this.Velocity = Vector3.Zero;
 
         // With Radius 0 the offset is zero, so the eye is placed on the target itself. Radius is
-        // then restored, and later Update calls spring the eye out to the real distance.
+        // then restored, and later Update calls spring the eye out to the real distance; until
+        // then the view looks from that distance, as a view from the target itself has no
+        // direction.
         this.Radius = 0;
         this.Azimuth = azimuth;
         this.Zenith = zenith;
@@ -849,10 +851,10 @@ public class SpringCamera : CameraBase
         this.desiredPosition = this.positionOffset + this.LookAt;
         this.Position = this.desiredPosition;
 
-        this.View = Matrix.CreateLookAt(this.Position, this.LookAt, Up);
-
         this.Radius = radius;
         this.UpdatePositionOffset();
+
+        this.View = Matrix.CreateLookAt(this.LookAt + this.positionOffset, this.LookAt, Up);
     }
 
     public void SetPosition(float radius, float azimuth, float zenith)

@@ -74,7 +74,7 @@ namespace XnaGame
 
         List<Screen> screenList = new List<Screen>(8);
 
-        // If true, the safe area is displayed
+        // If true, the safe area is displayed in trace mode
         public bool showSafeArea = true;
 
         // Text buffer
@@ -201,6 +201,8 @@ namespace XnaGame
             // on the debug console.
             if (traceEnabled)
                 TraceScreens();
+            if (traceEnabled && showSafeArea)
+                DrawSafeArea();
         }
 
         /// <summary>

@@ -64,14 +64,15 @@ namespace XnaGame
       this.lastActive = decals.Length - 1;
     }
     /// <summary>
-    /// When full, adding a decal overwrites the oldest one. Reaching lastFree empties the ring,
-    /// because the two indices become equal again.
+    /// When full, adding a decal overwrites the oldest one: on reaching lastFree, lastFree moves
+    /// on past the oldest.
     /// </summary>
     public void AddDecal(Matrix world)
     {
       // move lastActive forwards in ring buffer
       lastActive++;
       if (lastActive == decals.Length) lastActive = 0;
+      if (lastActive == lastFree && ++lastFree == decals.Length) lastFree = 0;
 
       // add new decal
       decals[lastActive].Initialize(world);

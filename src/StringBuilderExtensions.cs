@@ -304,23 +304,33 @@ namespace XnaGame {
                 AppendInt (str, i, minIntegerDigits);
             }
             else {
-                // Truncates toward zero, so for -0.5 the integer part is 0 and the sign is lost
-                // ("0.5").
+                // Truncates toward zero, so for -0.5 the integer part is 0 and the sign is written
+                // here.
                 int i = (int)fValue;
-                AppendInt (str, i, minIntegerDigits);
-                str.Append ('.');
                 float r = Math.Abs (fValue - i);
                 // Runs at least once; with a negative decimalDigits it behaves as 1.
+                int digits = 0;
+                uint unit = 1;
                 do {
                     r *= 10;
-                    decimalDigits--;
+                    unit *= 10;
+                    digits++;
                 }
-                while (decimalDigits > 0);
+                while (digits < decimalDigits);
 
-                // The fraction is rounded but not zero-padded, e.g. 1.05 with 2 decimals gives
-                // "1.5", and 1.999 gives "1.100" because the carry is not propagated.
+                // The fraction is rounded and zero-padded, e.g. 1.05 with 2 decimals gives "1.05";
+                // a fraction rounding up to a whole unit carries, so 1.999 gives "2.00".
                 r += 0.5f;
-                AppendInt (str, (uint)r, 0);
+                uint fraction = (uint)r;
+                if (fraction >= unit) {
+                    fraction -= unit;
+                    i += fValue < 0 ? -1 : 1;
+                }
+                if (i == 0 && fValue < 0)
+                    str.Append ('-');
+                AppendInt (str, i, minIntegerDigits);
+                str.Append ('.');
+                AppendInt (str, fraction, digits);
             }
             return str;
         }

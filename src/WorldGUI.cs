@@ -424,7 +424,8 @@ namespace XnaGame
         public void PressButton( int index )
         {
             // A press toggles only when the panel is fully hidden or fully shown; presses mid-fade
-            // are ignored.
+            // are ignored. Each press starts the shown time afresh.
+            infoEx[index].time = TimeSpan.Zero;
             if (infoEx[index].alpha == 0)
                 infoEx[index].fade = 1;
 
@@ -434,9 +435,9 @@ namespace XnaGame
 
         public void WarningInfo(int warningMessage)
         {
-            // A repeated warning while visible just resets its timer and swaps the text without
-            // fading again.
-            if (warningFade.alpha == 0)
+            // A repeated warning while fully visible just resets its timer and swaps the text; one
+            // that is fading out fades back in.
+            if (warningFade.alpha < 1)
                 warningFade.fade = 1;
 
             warningFade.time = TimeSpan.Zero;

@@ -168,6 +168,12 @@ namespace XnaGame
                 lastActive = 0;
             }
 
+            // Full: the oldest entry drops out.
+            if (lastActive == lastFree && ++lastFree == Item.Length)
+            {
+                lastFree = 0;
+            }
+
             Item[lastActive].Initialize(type, number, position, playerIndex);
         }
 

@@ -212,6 +212,16 @@ namespace XnaGame.Tests
                     Assert.True(Outlaw.Health < 100);
                     Assert.Equal(1, f.Game.GData.Player[0].Stats.Hits);
                 });
+
+                // Bullet holes: a full ring drops its oldest hole, not all of them.
+                f.Do(() =>
+                {
+                    DecalSystem holes = new DecalSystem(f.Game.GraphicsDevice, 2);
+                    holes.AddDecal(Matrix.Identity);
+                    holes.AddDecal(Matrix.Identity);
+                    Matrix identity = Matrix.Identity;
+                    Assert.True(Drawn(() => holes.Draw(ref identity, ref identity)) > 0);
+                });
             }
             finally
             {
@@ -433,6 +443,28 @@ namespace XnaGame.Tests
             {
                 f.Do(() => f.Game.Components.Remove(grab));
                 f.ToMainMenu();
+            }
+        }
+
+        /// <summary>How many pixels the drawing covers in a 64 x 64 target, both faces, no depth.</summary>
+        int Drawn(Action draw)
+        {
+            GraphicsDevice device = f.Game.GraphicsDevice;
+            RasterizerState rasterizer = device.RasterizerState;
+            DepthStencilState depth = device.DepthStencilState;
+            using (RenderTarget2D target = new RenderTarget2D(device, 64, 64))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.White);
+                device.RasterizerState = RasterizerState.CullNone;
+                device.DepthStencilState = DepthStencilState.None;
+                draw();
+                device.SetRenderTarget(null);
+                device.RasterizerState = rasterizer;
+                device.DepthStencilState = depth;
+                Color[] pixels = new Color[64 * 64];
+                target.GetData(pixels);
+                return pixels.Count(c => c != Color.White);
             }
         }
 
