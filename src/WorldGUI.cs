@@ -437,7 +437,7 @@ namespace XnaGame
         {
             // A repeated warning while fully visible just resets its timer and swaps the text; one
             // that is fading out fades back in.
-            if (warningFade.alpha < 1)
+            if (warningFade.alpha < 1 || warningFade.fade < 0)
                 warningFade.fade = 1;
 
             warningFade.time = TimeSpan.Zero;
