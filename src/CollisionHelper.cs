@@ -302,21 +302,21 @@ namespace XnaGame
         /// </summary>
         public static bool IsPointInTriangle(Vector3 point, Vector3 v0, Vector3 v1, Vector3 v2)
         {
-            Vector3 v02 = v1 - v0;
-            Vector3 v01 = v2 - v0;
+            Vector3 v01 = v1 - v0;
+            Vector3 v02 = v2 - v0;
 
-            float a = v02.LengthSquared();
-            float p = Vector3.Dot(v02, v01);
-            float c = v01.LengthSquared();
+            float a = v01.LengthSquared();
+            float p = Vector3.Dot(v01, v02);
+            float c = v02.LengthSquared();
 
             Vector3 v03 = point - v0;
-            float q = Vector3.Dot(v03, v02);
-            float r = Vector3.Dot(v03, v01);
+            float q = Vector3.Dot(v03, v01);
+            float r = Vector3.Dot(v03, v02);
 
-            float determinant = (q * c - r * p);
+            float beta = (q * c - r * p);
             float gamma = (r * a - q * p);
-            float splane = (a * c - p * p);
-            if (determinant >= 0 && gamma >= 0 && determinant + gamma <= splane)
+            float determinant = (a * c - p * p);
+            if (beta >= 0 && gamma >= 0 && beta + gamma <= determinant)
                 return true;
 
             return false;
@@ -374,21 +374,21 @@ namespace XnaGame
         /// </summary>
         public static float? RayPlaneIntersection(Vector3 rayOrigin, Vector3 rayDirection, Vector3 planeOrigin, Vector3 planeNormal)
         {
-            float n = -Vector3.Dot(planeNormal, planeOrigin);
-            float num = Vector3.Dot(planeNormal, rayOrigin) + n;
-            float num2 = Vector3.Dot(planeNormal, rayDirection);
-            if (num != 0f)
+            float dotNV = -Vector3.Dot(planeNormal, planeOrigin);
+            float numerator = Vector3.Dot(planeNormal, rayOrigin) + dotNV;
+            float denominator = Vector3.Dot(planeNormal, rayDirection);
+            if (numerator != 0f)
             {
                 //Denominator equals zero, no intersection
-                if (num2 == 0f)
+                if (denominator == 0f)
                     return null;
 
-                return new float?(-(num / num2));
+                return -(numerator / denominator);
             }
-            if (num2 == 0f)
+            if (denominator == 0f)
                 return 0f;
 
-            return new float?(-(num / num2));
+            return -(numerator / denominator);
         }
 
         /// <summary>
@@ -397,12 +397,12 @@ namespace XnaGame
         /// </summary>
         public static float RayPlaneIntersection(Vector3 rayOrigin, Vector3 rayDirection, Vector3 planeNormal, float dotNV)
         {
-            float num = Vector3.Dot(planeNormal, rayOrigin) + dotNV;
-            float num2 = Vector3.Dot(planeNormal, rayDirection);
-            if (num2 == 0f)
+            float numerator = Vector3.Dot(planeNormal, rayOrigin) + dotNV;
+            float denominator = Vector3.Dot(planeNormal, rayDirection);
+            if (denominator == 0f)
                 return 0f;
 
-            return -(num / num2);
+            return -(numerator / denominator);
         }
 
         /// <summary>Gets an intersection between a ray and a sphere</summary>
@@ -560,8 +560,8 @@ namespace XnaGame
             // Check if P in edge region of AC, if so return projection of P onto AC
             if (va <= 0f && d5 >= 0f && d5 <= d3)
             {
-                float v5 = d5 / d3;
-                return v0 + (c * v5);
+                w = d5 / d3;
+                return v0 + (c * w);
             }
 
             // Check if P in edge region of AB, if so return projection of P onto AB
