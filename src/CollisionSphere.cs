@@ -82,9 +82,9 @@ namespace XnaGame {
             Vector3 p0 = Vertex[tvi.V0];
             Vector3 p1 = Vertex[tvi.V1];
             Vector3 p2 = Vertex[tvi.V2];
-            Vector3 n = position + velocity;
-            Vector3 v = CollisionHelper.NearestPointOnTriangle(n, p0, p1, p2);
-            return Vector3.DistanceSquared(n, v) < radius * radius;
+            Vector3 endPosition = position + velocity;
+            Vector3 nearestPoint = CollisionHelper.NearestPointOnTriangle(endPosition, p0, p1, p2);
+            return Vector3.DistanceSquared(endPosition, nearestPoint) < radius * radius;
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace XnaGame {
         public static bool Triangle(ref Vector3 position, float radius, ref Vector3 velocity,
                                         TriangleData tvi, Vector3[] Vertex) {
             float t0, t1;
-            var embA = false;
+            var embedded = false;
             // Signed distance of the sphere centre from the triangle plane, using the precomputed
             // dotNV.
             float distToSphere = Vector3.Dot(position, tvi.Normal) + tvi.dotNV;
@@ -107,7 +107,7 @@ namespace XnaGame {
                 if (Math.Abs(distToSphere) >= radius) {
                     return false;
                 }
-                embA = true;
+                embedded = true;
                 t0 = 0.0f;
                 t1 = 1.0f;
             }
@@ -136,16 +136,16 @@ namespace XnaGame {
             Vector3 colPoint = Vector3.Zero;
             var found = false;
             float t = 1.0f;
-            Vector3 temp__;
-            if (!embA) {
+            Vector3 planePoint;
+            if (!embedded) {
                 // Point where the sphere first meets the plane at t0. If it lies inside the
                 // triangle, that is the earliest possible contact.
-                temp__ = position - radius*tvi.Normal + t0*velocity;
+                planePoint = position - radius*tvi.Normal + t0*velocity;
 
-                if (CollisionHelper.IsPointInTriangle(temp__, p0, p1, p2)) {
+                if (CollisionHelper.IsPointInTriangle(planePoint, p0, p1, p2)) {
                     found = true;
                     t = t0;
-                    colPoint = temp__;
+                    colPoint = planePoint;
                 }
             }
             float a, b, c;
@@ -155,7 +155,7 @@ namespace XnaGame {
                 float r = radius * radius;
 
                 float velocitysquaredlength = velocity.LengthSquared();
-                float distanceToPointa = 0f;
+                float newT = 0f;
 
                 a = velocitysquaredlength;
 
@@ -164,8 +164,8 @@ namespace XnaGame {
                 temp = p0 - position;
                 c = temp.LengthSquared() - r;
 
-                if (CollisionHelper.QLowestRoot(a, b, c, t, ref distanceToPointa)) {
-                    t = distanceToPointa;
+                if (CollisionHelper.QLowestRoot(a, b, c, t, ref newT)) {
+                    t = newT;
                     found = true;
                     colPoint = p0;
                 }
@@ -174,8 +174,8 @@ namespace XnaGame {
                 temp = p1 - position;
                 c = temp.LengthSquared() - r;
 
-                if (CollisionHelper.QLowestRoot(a, b, c, t, ref distanceToPointa)) {
-                    t = distanceToPointa;
+                if (CollisionHelper.QLowestRoot(a, b, c, t, ref newT)) {
+                    t = newT;
                     found = true;
                     colPoint = p1;
                 }
@@ -184,8 +184,8 @@ namespace XnaGame {
                 temp = p2 - position;
                 c = temp.LengthSquared() - r;
 
-                if (CollisionHelper.QLowestRoot(a, b, c, t, ref distanceToPointa)) {
-                    t = distanceToPointa;
+                if (CollisionHelper.QLowestRoot(a, b, c, t, ref newT)) {
+                    t = newT;
                     found = true;
                     colPoint = p2;
                 }
@@ -196,19 +196,19 @@ namespace XnaGame {
                 var edgedotVelocity = Vector3.Dot(edge, velocity);
                 var edgedotBase = Vector3.Dot(edge, basePtoSphere);
                 
-                // Quadratic for the sphere touching the infinite line through the edge. fax then
-                // checks that the contact falls within the segment, 0 to 1 along the edge.
+                // Quadratic for the sphere touching the infinite line through the edge. edgeFraction
+                // then checks that the contact falls within the segment, 0 to 1 along the edge.
                 a = edgesquaredlength * -velocitysquaredlength + edgedotVelocity * edgedotVelocity;
                 b = edgesquaredlength * (2.0f * Vector3.Dot(velocity, basePtoSphere))
                     - 2.0f * edgedotVelocity * edgedotBase;
                 c = edgesquaredlength * (r - basePtoSphere.LengthSquared())
                     + edgedotBase * edgedotBase;
-                if (CollisionHelper.QLowestRoot(a, b, c, t, ref distanceToPointa)) {
-                    float fax = (edgedotVelocity * distanceToPointa - edgedotBase) / edgesquaredlength;
-                    if (fax >= 0.0f && fax <= 1.0f) {
-                        t = distanceToPointa;
+                if (CollisionHelper.QLowestRoot(a, b, c, t, ref newT)) {
+                    float edgeFraction = (edgedotVelocity * newT - edgedotBase) / edgesquaredlength;
+                    if (edgeFraction >= 0.0f && edgeFraction <= 1.0f) {
+                        t = newT;
                         found = true;
-                        colPoint = p0 + fax * edge;
+                        colPoint = p0 + edgeFraction * edge;
                     }
                 }
                 edge = p2 - p1;
@@ -222,12 +222,12 @@ namespace XnaGame {
                     - 2.0f * edgedotVelocity * edgedotBase;
                 c = edgesquaredlength * (r - basePtoSphere.LengthSquared())
                     + edgedotBase * edgedotBase;
-                if (CollisionHelper.QLowestRoot(a, b, c, t, ref distanceToPointa)) {
-                    float fax = (edgedotVelocity * distanceToPointa - edgedotBase) / edgesquaredlength;
-                    if (fax >= 0.0f && fax <= 1.0f) {
-                        t = distanceToPointa;
+                if (CollisionHelper.QLowestRoot(a, b, c, t, ref newT)) {
+                    float edgeFraction = (edgedotVelocity * newT - edgedotBase) / edgesquaredlength;
+                    if (edgeFraction >= 0.0f && edgeFraction <= 1.0f) {
+                        t = newT;
                         found = true;
-                        colPoint = p1 + fax * edge;
+                        colPoint = p1 + edgeFraction * edge;
 
                     }
                 }
@@ -243,22 +243,22 @@ namespace XnaGame {
                     - 2.0f * edgedotVelocity * edgedotBase;
                 c = edgesquaredlength * (r - basePtoSphere.LengthSquared())
                     + edgedotBase * edgedotBase;
-                if (CollisionHelper.QLowestRoot(a, b, c, t, ref distanceToPointa)) {
-                    float fax = (edgedotVelocity * distanceToPointa - edgedotBase) / edgesquaredlength;
-                    if (fax >= 0.0f && fax <= 1.0f) {
-                        t = distanceToPointa;
+                if (CollisionHelper.QLowestRoot(a, b, c, t, ref newT)) {
+                    float edgeFraction = (edgedotVelocity * newT - edgedotBase) / edgesquaredlength;
+                    if (edgeFraction >= 0.0f && edgeFraction <= 1.0f) {
+                        t = newT;
                         found = true;
-                        colPoint = p2 + fax * edge;
+                        colPoint = p2 + edgeFraction * edge;
                     }
                 }
             }
             if (found) {
                 // Turns the parametric t into world distance, so it is comparable with
                 // nearestDistance from the other tests.
-                float c1t = t*velocity.Length();
-                if (!CollisionManager.CData.collisionFound || (c1t < CollisionManager.CData.nearestDistance)) 
+                float hitDistance = t*velocity.Length();
+                if (!CollisionManager.CData.collisionFound || (hitDistance < CollisionManager.CData.nearestDistance)) 
                 {
-                    CollisionManager.CData.nearestDistance = c1t;
+                    CollisionManager.CData.nearestDistance = hitDistance;
                     CollisionManager.CData.intersectionPoint = colPoint;
                     CollisionManager.CData.collisionFound = true;
                     return true;
