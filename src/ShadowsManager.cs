@@ -170,28 +170,26 @@ namespace XnaGame
 				obj3D.wsBox.GetCorners(iCorners);
 				CreateAABB(iCorners, ref LightRotation, out bbox);
 
-				// The flag names are swapped, but the pairs stay consistent: occluderBBinit guards
-				// shadowbb and shadowBBinit guards occluderbb.
-				if (occluderBBinit)
+				if (shadowBBinit)
 				{
 					BoundingBoxEx.Union(ref shadowbb, ref bbox);
 				}
 				else
 				{
 					shadowbb = bbox;
-					occluderBBinit = true;
+					shadowBBinit = true;
 				}
 
 				if (obj3D.Occluder)
 				{
-					if (shadowBBinit)
+					if (occluderBBinit)
 					{
 						BoundingBoxEx.Union(ref occluderbb, ref bbox);
 					}
 					else
 					{
 						occluderbb = bbox;
-						shadowBBinit = true;
+						occluderBBinit = true;
 					}
 				}
 			}
@@ -216,27 +214,27 @@ namespace XnaGame
 				obj3D.wsBox.GetCorners(iCorners);
 				CreateAABB(iCorners, ref LightRotation, out bbox);
 
-				if (occluderBBinit)
+				if (shadowBBinit)
 				{
 					BoundingBoxEx.Union(ref shadowbb, ref bbox);
 				}
 				else
 				{
 					shadowbb = bbox;
-					occluderBBinit = true;
+					shadowBBinit = true;
 				}
 
 				if (isOccluder)
 				{
 					// Fisrt time
-					if (shadowBBinit)
+					if (occluderBBinit)
 					{
 						BoundingBoxEx.Union(ref occluderbb, ref bbox);
 					}
 					else
 					{
 						occluderbb = bbox;
-						shadowBBinit = true;
+						occluderBBinit = true;
 					}
 				}
 			}
