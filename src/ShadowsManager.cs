@@ -33,7 +33,7 @@ namespace XnaGame
 		Matrix LightRotation = Matrix.Identity;
 		Matrix InvertLightRotation = Matrix.Identity;
 		Vector3 LightProj = Vector3.Zero;
-		float LightTetha;
+		float LightTheta;
 
 		BoundingFrustum Frustum = new BoundingFrustum(Matrix.Identity);
 		Vector3[] iCorners = new Vector3[8];
@@ -52,9 +52,9 @@ namespace XnaGame
 			InvertLightRotation = Matrix.Invert(LightRotation);
 
 			// Horizontal component of the light direction, (-1, 0, 2)/3 with length about 0.745,
-			// so LightTetha is the sun elevation, acos(0.745), about 0.73 rad.
+			// so LightTheta is the sun elevation, acos(0.745), about 0.73 rad.
 			LightProj = Vector3.Cross(Vector3.Cross(Vector3.Up, -LightDirection), Vector3.Up);
-			LightTetha = (float)Math.Acos(LightProj.Length() / LightDirection.Length());
+			LightTheta = (float)Math.Acos(LightProj.Length() / LightDirection.Length());
 
 			ResetTexture(gd);
 		}
@@ -127,7 +127,7 @@ namespace XnaGame
 		{
 			// The shadow of a height h reaches h / tan(elevation) across the ground, about 1.11 h
 			// for this sun.
-			float dy = bbox.Max.Y / (float)Math.Tan(LightTetha);
+			float dy = bbox.Max.Y / (float)Math.Tan(LightTheta);
 			dy += 100;
 
 			Vector3 voffset = LightProj * dy;
