@@ -86,7 +86,7 @@ namespace XnaGame
       while (current != lastFree)
       {
         if (decals[current].Time < LifeTime)
-          decals[current].Time += (float)elapsedTime;
+          decals[current].Time += elapsedTime;
         else
         {
           lastFree = current;

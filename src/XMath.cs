@@ -230,7 +230,7 @@ namespace XnaGame
             {
                 f /= len;
             }
-            return (float)Math.Acos((double)MathHelper.Clamp(f, -1f, 1f));
+            return (float)Math.Acos(MathHelper.Clamp(f, -1f, 1f));
         }
 
         public static float VectorsAngle(ref Vector2 v0, ref Vector2 v1)
@@ -243,7 +243,7 @@ namespace XnaGame
             {
                 f /= len;
             }
-            return (float)Math.Acos((double)MathHelper.Clamp(f, -1f, 1f));
+            return (float)Math.Acos(MathHelper.Clamp(f, -1f, 1f));
         }
     }
 }
