@@ -39,7 +39,7 @@ namespace XnaGame {
             if (Multiplayer) {
                 // In multiplayer the look point is moved ahead by 340·tan(90°−zenith), so a
                 // flatter camera looks further ahead. At zenith 45° this is 340.
-                radiusCosZenith = 340f * (float)Math.Tan((float)Math.PI / 2f - Zenith);
+                radiusCosZenith = 340f * (float)Math.Tan(MathHelper.PiOver2 - Zenith);
                 targetOffset = new Vector3(radiusCosZenith * (float)Math.Sin(Azimuth), 0f,
                                            radiusCosZenith * (float)Math.Cos(Azimuth));
             }
