@@ -56,16 +56,16 @@ namespace XnaGame
             // digit of a street code in CreateStreets.
             tile[6] = content.Load<Texture2D>("Models/landmask");
 
-            Effect xBasicEffect = content.Load<Effect>("HLSL/XDualTextureEffect");
-            xDualTextureEffect = new XDualTextureEffect(xBasicEffect);
+            Effect dualTextureEffect = content.Load<Effect>("HLSL/XDualTextureEffect");
+            xDualTextureEffect = new XDualTextureEffect(dualTextureEffect);
             xDualTextureEffect.SetDefaultParams(tile[0],new Vector3(0.58f, 0.58f, 0.58f));
             xDualTextureEffect.Texture2 = tile[6];
 
-            Effect xBasicEffect2 = content.Load<Effect>("HLSL/XBasicEffect");
+            Effect xBasicEffect = content.Load<Effect>("HLSL/XBasicEffect");
 
             // Streets are built before the collision tree, but they only use the tile textures, so
             // this order does not feed the walls.
-            CreateStreets(city, xBasicEffect2);
+            CreateStreets(city, xBasicEffect);
 
             //створення дерева колізій
             BoxTree = new BoundingBoxTree(5);
