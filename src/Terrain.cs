@@ -108,13 +108,13 @@ namespace XnaGame
         /// </summary>
         int NumEqualTilesX(ref int[,] xgrid,int x, int y, int code)
         {
-            int num = 0;
-            for (int i = x; i < 22; i++)
+            int count = 0;
+            for (int i = x; i < Const.WHGrid; i++)
             {
                 if (xgrid[i, y] != code) break;
-                num++;
+                count++;
             }
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -156,18 +156,18 @@ namespace XnaGame
         {
             // GridSize is not used; the loops assume the city grid is at least 22 by 22.
             int GridSize = city.Grid.GetLength(0);
-            int num = 22;
+            int size = Const.WHGrid;
 
-            int[,] tiles = new int[num, num];
+            int[,] tiles = new int[size, size];
 
-            for (int i = 0; i < num; i++)
-                for (int j = 0; j < num; j++)
+            for (int i = 0; i < size; i++)
+                for (int j = 0; j < size; j++)
                     tiles[j, i] = 0;
 
             // Only empty cells (grid value 0) get a street code; occupied cells stay 0 and produce
             // no quad.
-            for (int i = 0; i < num; i++)
-                for (int j = 0; j < num; j++)
+            for (int i = 0; i < size; i++)
+                for (int j = 0; j < size; j++)
                 {
                     if (city.Grid[j, i] == 0)
                         tiles[j, i] = city.GetCodeOfStreet(j, i);
@@ -180,14 +180,14 @@ namespace XnaGame
 
             Point p1 = GameHelper.CityGridTo3D(0, 0);
             Vector3 pos0 = new Vector3(p1.X, 0, p1.Y);
-            p1 = GameHelper.CityGridTo3D(num - 1, num - 1);
+            p1 = GameHelper.CityGridTo3D(size - 1, size - 1);
             Vector3 pos1 = new Vector3(p1.X, 0, p1.Y);
             // The second layer uses 22 * 1000 + 22 = 22022 units, so the mask covers the land quad
             // about once.
-            SetLandVertices(pos0, pos1, 1001, num * 1000 + num);
+            SetLandVertices(pos0, pos1, 1001, size * Const.WHFrame + size);
 
-            for (int i = 0; i < num; i++)
-                for (int j = 0; j < num; j++)
+            for (int i = 0; i < size; i++)
+                for (int j = 0; j < size; j++)
                 {
                     width = 1;
                     height = 1;
@@ -196,13 +196,13 @@ namespace XnaGame
                     {
                         // Greedy merge: extend right while the code matches, then extend down
                         // while each next row has exactly the same run width from column j.
-                        for (int j1 = (j + 1); j1 < num; j1++)
+                        for (int j1 = (j + 1); j1 < size; j1++)
                         {
                             if (tiles[j1, i] != code) break;
                             width++;
                         }
 
-                        for (int i1 = (i + 1); i1 < num; i1++)
+                        for (int i1 = (i + 1); i1 < size; i1++)
                         {
                             // A row whose run is longer than width also stops the merge, so
                             // rectangles never overlap extra cells.
