@@ -104,24 +104,24 @@ namespace XnaGame
         /// Frames are numbered row by row from the top left. With a 256-pixel-wide sheet and 64x64
         /// frames there are 4 per row, so frame 6 is at (128, 64).
         /// </summary>
-        public Rectangle GetSourceRectangle(int num)
+        public Rectangle GetSourceRectangle(int frame)
         {
-            int col = num / colCount;
-            int row = num - col * colCount;
+            int row = frame / colCount;
+            int col = frame - row * colCount;
 
-            row *= width;
-            col *= height;
+            col *= width;
+            row *= height;
 
-            return new Rectangle(row, col, width, height);
+            return new Rectangle(col, row, width, height);
         }
 
-        public void Draw(SpriteBatch spriteBatch, Vector2 position, Color color, float scale, int num)
+        public void Draw(SpriteBatch spriteBatch, Vector2 position, Color color, float scale, int frame)
         {
-            spriteBatch.Draw(texture, position, GetSourceRectangle(num), color, 0, origin, scale, SpriteEffects.None, 0);
+            spriteBatch.Draw(texture, position, GetSourceRectangle(frame), color, 0, origin, scale, SpriteEffects.None, 0);
         }
-        public void Draw(SpriteBatch spriteBatch, Vector2 position, Color color, float rotation, float scale, int num)
+        public void Draw(SpriteBatch spriteBatch, Vector2 position, Color color, float rotation, float scale, int frame)
         {
-            spriteBatch.Draw(texture, position, GetSourceRectangle(num), color, rotation, origin, scale, SpriteEffects.None, 0);
+            spriteBatch.Draw(texture, position, GetSourceRectangle(frame), color, rotation, origin, scale, SpriteEffects.None, 0);
         }
     }
 }
