@@ -216,32 +216,32 @@ namespace XnaGame
         public SoundEffectInstance Play3DSound(Sound sound, bool isLooped, IAudioEmitter emitter, float pitch, float volume)
         {
             // create an ActiveSound instance basd on the SoundEffect data
-            ActiveSound as1 = new ActiveSound();
+            ActiveSound activeSound = new ActiveSound();
 
             // The cast indexes soundEffects, so every Sound value must be below the number of
             // names loaded.
-            as1.Instance = soundEffects[(int)sound].CreateInstance();
-            as1.Instance.IsLooped = isLooped;
-            as1.Emitter = emitter;
+            activeSound.Instance = soundEffects[(int)sound].CreateInstance();
+            activeSound.Instance.IsLooped = isLooped;
+            activeSound.Emitter = emitter;
 
             if (emitter != null)
             {
                 // Positioning is applied before Play so a 3D sound starts at its place rather than
                 // jumping on the next Update.
-                Apply3D(as1);
+                Apply3D(activeSound);
             }
 
-            as1.Instance.Pitch = pitch;
-            as1.Instance.Volume = volume;
+            activeSound.Instance.Pitch = pitch;
+            activeSound.Instance.Volume = volume;
 
             // play the sound!
-            as1.Instance.Play();
+            activeSound.Instance.Play();
 
             // The caller gets the instance to stop or change it, but the manager keeps ownership
             // and disposes it once stopped.
-            activeSounds.Add(as1);
+            activeSounds.Add(activeSound);
 
-            return as1.Instance;
+            return activeSound.Instance;
         }
     }
 }
