@@ -313,13 +313,13 @@ namespace XnaGame
             {
                 Ray r = new Ray(lines[i].Position,
                 lines[i].Direction);
-                for (int levelCount = 1; levelCount < VisualLevel.Length; levelCount++)
+                for (int level = 1; level < VisualLevel.Length; level++)
                 {
-                    if (CollisionRay.BoundingBox(ref r, lines[i].Length, ref VisualLevel[levelCount].BB))
+                    if (CollisionRay.BoundingBox(ref r, lines[i].Length, ref VisualLevel[level].BB))
                     {
                         // Only the lowest level hit by each line counts, and every level at or
                         // above the lowest one hit by any line fades.
-                        maxVisual = Math.Min(maxVisual, levelCount);
+                        maxVisual = Math.Min(maxVisual, level);
                         break;
                     }
                 }
