@@ -104,11 +104,11 @@ namespace XnaGame
                     continue;
                 }
 
-                XObject xobj2 = objects3D.Item[i];
-                BoundingSphereTree sphereTree = xobj2.SphereTree;
-                Vector3 posNext = xobj2.Position;
+                XObject other = objects3D.Item[i];
+                BoundingSphereTree sphereTree = other.SphereTree;
+                Vector3 posNext = other.Position;
 
-                if (CollisionRay.BoundingBox(ref ray, range, ref xobj2.SphereTree.BoundingVolume) == false)
+                if (CollisionRay.BoundingBox(ref ray, range, ref other.SphereTree.BoundingVolume) == false)
                 {
                     continue;
                 }
@@ -118,7 +118,7 @@ namespace XnaGame
                 if (CollisionSphere.IZCylinder(ref position, radius, ref vector,
                     ref posNext, ref sphereTree.Center, sphereTree.HitRadius))
                 {
-                    CollisionManager.CData.xobject = xobj2;
+                    CollisionManager.CData.xobject = other;
                     CollisionManager.CData.tag = i;
                 }
             }
@@ -201,14 +201,14 @@ namespace XnaGame
                     continue;
                 }
 
-                XObject xobj2 = objects3D.Item[i];
-                BoundingSphereTree sphereTree = xobj2.SphereTree;
+                XObject other = objects3D.Item[i];
+                BoundingSphereTree sphereTree = other.SphereTree;
 
                 // Each other mobile is bounded by its own half extent, not by this sphere's
                 // radius.
                 rVector = sphereTree.HalfExtent;
 
-                Vector3 posNext = xobj2.Position;
+                Vector3 posNext = other.Position;
                 boundingBox2.Min = -rVector + posNext;
                 boundingBox2.Max = rVector + posNext;
 
@@ -224,7 +224,7 @@ namespace XnaGame
                 if (CollisionSphere.IZCylinder(ref position, radius, ref velocity,
                     ref posNext, ref sphereTree.Center, sphereTree.HitRadius))
                 {
-                    CollisionManager.CData.xobject = xobj2;
+                    CollisionManager.CData.xobject = other;
                 }
             }
 
@@ -459,10 +459,10 @@ namespace XnaGame
                     continue;
                 }
 
-                XObject xobj2 = objects3D.Item[i];
-                rVector = xobj2.SphereTree.HalfExtent;
+                XObject other = objects3D.Item[i];
+                rVector = other.SphereTree.HalfExtent;
 
-                Vector3 posNext = xobj2.Position;
+                Vector3 posNext = other.Position;
                 boundingBox2.Min = -rVector + posNext;
                 boundingBox2.Max = rVector + posNext;
 
@@ -471,7 +471,7 @@ namespace XnaGame
                     // The sphere tree records hits itself; the result is read from the tree, not
                     // from a return value.
                     sphereTree.CheckCylinder(ref position, ref velocity,
-                        ref posNext, xobj2.SphereTree);
+                        ref posNext, other.SphereTree);
                 }
             }
 
