@@ -29,13 +29,13 @@ namespace XnaGame {
                 // A brace is treated as a placeholder only with at least two chars after it, so a
                 // trailing "{" or "{0" is copied as literal text.
                 if (c == '{' && s + 1 < n) {
-                    int num = text [s++] - '0';
+                    int argIndex = text [s++] - '0';
                     // Unknown digits such as "{7}" are dropped silently, braces included, because
                     // the index and closing char are always skipped.
-                    if (num >= 0 && num < 2) {
+                    if (argIndex >= 0 && argIndex < 2) {
                         str.Append (cBuffer, 0, d);
                         d = 0;
-                        if (num == 0) {
+                        if (argIndex == 0) {
                             str.Append (str0);
                         }
                         else {
@@ -87,8 +87,8 @@ namespace XnaGame {
             while (s < n) {
                 char c = text [s++];
                 if (c == '{' && s + 1 < n) {
-                    int num = text [s++] - '0';
-                    if (num == 0) {
+                    int argIndex = text [s++] - '0';
+                    if (argIndex == 0) {
                         str.Append (cBuffer, 0, d);
                         d = 0;
                         AppendTime (str, time);
@@ -161,9 +161,9 @@ namespace XnaGame {
             while (s < count) {
                 char c = text [s++];
                 if (c == '{' && (s + 1) < count) {
-                    int num = text [s++] - '0';
-                    if (num >= 0 && num < 4) {
-                        int length = IntToChar (cValue [num]);
+                    int argIndex = text [s++] - '0';
+                    if (argIndex >= 0 && argIndex < 4) {
+                        int length = IntToChar (cValue [argIndex]);
                         // Flushes before copying the number so that cBuffer cannot overflow; at
                         // most 11 chars are added after the flush.
                         if (d + length >= cMAX) {
