@@ -56,7 +56,7 @@ namespace XnaGame
         protected int   DieSideways;
 
         public GunmanData gunmanData;
-        protected float dextery;
+        protected float dexterity;
 
         protected bool AutoTurn = false;
         private  float AutoTurnYaw;
@@ -145,8 +145,8 @@ namespace XnaGame
         public void Initialize(GunmanData data, Model modelGuns, Model modelHats)
         {
             this.gunmanData = data;
-            // Agility 0..100 gives dextery 0.8..1.8, which scales turn, aim and reload speed.
-            this.dextery = 0.8f + (gunmanData.Agility / 100f);
+            // Agility 0..100 gives dexterity 0.8..1.8, which scales turn, aim and reload speed.
+            this.dexterity = 0.8f + (gunmanData.Agility / 100f);
 
             //tree
             if (data.Holsters == 3)
@@ -592,14 +592,14 @@ namespace XnaGame
         }
 
         /// <summary>
-        /// Turns and tilts toward pos by at most 5 * dextery rad/s on each axis. Yaw steps under
+        /// Turns and tilts toward pos by at most 5 * dexterity rad/s on each axis. Yaw steps under
         /// 0.01 are dropped to stop jitter. It returns true once the remaining yaw step is under
         /// 0.02, meaning the gunman is aimed horizontally. Pitch is always kept within plus or
         /// minus 30 degrees.
         /// </summary>
         protected bool AimToPosition(Vector3 pos, float elapseSeconds)
         {
-            float incremental = 5f * dextery * elapseSeconds;
+            float incremental = 5f * dexterity * elapseSeconds;
 
             //horitzontal
             float desiredYaw = XMath.VectorYaw(pos - this.position);
@@ -704,7 +704,7 @@ namespace XnaGame
             if (turn != 0f)
             {
                 //yaw
-                float increase = turn * elapseSeconds * dextery;
+                float increase = turn * elapseSeconds * dexterity;
                 if (Strafe == 0)
                 {
                     increase *= 4; //fast turn
@@ -771,12 +771,12 @@ namespace XnaGame
         }
 
         /// <summary>
-        /// Turns toward AutoTurnYaw at 6 * dextery rad/s. It snaps to the exact target on the last
+        /// Turns toward AutoTurnYaw at 6 * dexterity rad/s. It snaps to the exact target on the last
         /// step and stops the walk animation that TurnTowards started.
         /// </summary>
         private void UpdateAutoTurn(TimeSpan elapsedTime)
         {
-            float turn = 6f * dextery * (float)elapsedTime.TotalSeconds;
+            float turn = 6f * dexterity * (float)elapsedTime.TotalSeconds;
 
             bool end = false;
             float increase = MathHelper.WrapAngle(AutoTurnYaw - this.Yaw);
@@ -897,7 +897,7 @@ namespace XnaGame
                         if (((armRight == BipedArmAnimation.Aim) && (armLeft == BipedArmAnimation.Idle)) ||
                             (armRight == BipedArmAnimation.Loaded))
                         {
-                            AnimationManager.Load(0, dextery);
+                            AnimationManager.Load(0, dexterity);
                         }
 
                         changes = true;
@@ -938,7 +938,7 @@ namespace XnaGame
                         if (((armLeft == BipedArmAnimation.Aim) && (armRight == BipedArmAnimation.Idle)) ||
                             (armLeft == BipedArmAnimation.Loaded))
                         {
-                            AnimationManager.Load(1, dextery);
+                            AnimationManager.Load(1, dexterity);
                         }
                     }
                     else

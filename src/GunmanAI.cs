@@ -309,14 +309,14 @@ namespace XnaGame
             {
                 if (this.AnimationManager.LegsAnimation != BipedLegsAnimation.Walk)
                 {
-                    this.AnimationManager.Walk(dextery);
+                    this.AnimationManager.Walk(dexterity);
                 }
             }
             else
             {
                 if (this.AnimationManager.LegsAnimation != BipedLegsAnimation.Strafe)
                 {
-                    this.AnimationManager.Strafe(dextery);
+                    this.AnimationManager.Strafe(dexterity);
                 }
             }
         }
@@ -346,9 +346,9 @@ namespace XnaGame
 
         void Fire()
         {
-            // dextery*6 is clamped to 5..10, so tRand is 2..7. Each frame has a 1-in-tRand chance
-            // to shoot: 1 in 2 at high dextery, 1 in 7 at low.
-            int tRand = 12 - (int)MathHelper.Clamp(dextery*6, 5, 10);
+            // dexterity*6 is clamped to 5..10, so tRand is 2..7. Each frame has a 1-in-tRand chance
+            // to shoot: 1 in 2 at high dexterity, 1 in 7 at low.
+            int tRand = 12 - (int)MathHelper.Clamp(dexterity*6, 5, 10);
 
             if (Helper.Random.Next(tRand) != 0)
                 return;
@@ -390,7 +390,7 @@ namespace XnaGame
             else
             {
                 AimToPosition(WayPoint[0], elapseSeconds);
-                float tspeed = dextery;
+                float tspeed = dexterity;
                 if (Strafe == 0)
                     tspeed = tspeed * 200f;
                 else

@@ -350,9 +350,9 @@ namespace XnaGame
             // Update movement
             if (!ModeAuto)
             {
-                // Stick deflection scaled by dextery. Any non-zero input is raised to at least
+                // Stick deflection scaled by dexterity. Any non-zero input is raised to at least
                 // 0.25, so small deflections still move at a visible speed.
-                newTheta = padL.Length() * dextery;
+                newTheta = padL.Length() * dexterity;
                 Strafe = 0;
                 if (newTheta > 0)
                 {
@@ -522,7 +522,7 @@ namespace XnaGame
                 // A dead zone of 0.2 on the left stick; below it the legs are idle.
                 if (newTheta > 0.2f)
                 {
-                    newTheta *= dextery;
+                    newTheta *= dexterity;
                     float desiredYaw = (float)Math.Atan2(-padL.X, padL.Y);
 
                     if (newTheta < 0.25f)
