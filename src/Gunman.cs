@@ -597,9 +597,9 @@ namespace XnaGame
         /// 0.02, meaning the gunman is aimed horizontally. Pitch is always kept within plus or
         /// minus 30 degrees.
         /// </summary>
-        protected bool AimToPosition(Vector3 pos, float elapseSeconds)
+        protected bool AimToPosition(Vector3 pos, float elapsedSeconds)
         {
-            float incremental = 5f * dexterity * elapseSeconds;
+            float incremental = 5f * dexterity * elapsedSeconds;
 
             //horitzontal
             float desiredYaw = XMath.VectorYaw(pos - this.position);
@@ -694,7 +694,7 @@ namespace XnaGame
         /// times as fast and strafing turns twice. While the legs idle, the turn builds up in
         /// TurnRot, and the leg turn is played once input stops.
         /// </summary>
-        protected void Turn(float turn, float elapseSeconds)
+        protected void Turn(float turn, float elapsedSeconds)
         {
             if (AnimationManager.Turning)
             {
@@ -704,7 +704,7 @@ namespace XnaGame
             if (turn != 0f)
             {
                 //yaw
-                float increase = turn * elapseSeconds * dexterity;
+                float increase = turn * elapsedSeconds * dexterity;
                 if (Strafe == 0)
                 {
                     increase *= 4; //fast turn
@@ -1321,11 +1321,11 @@ namespace XnaGame
         /// the fall speeds up as the animation advances. Roll peaks at frameFactor 0.5 through
         /// sin(pi * f). direction is +1 for forward and -1 for backward falls.
         /// </summary>
-        private void CreateDieWorldMatrix(float frameFactor, float elapseSeconds, float direction)
+        private void CreateDieWorldMatrix(float frameFactor, float elapsedSeconds, float direction)
         {
             float horizontalAngle = (float)Math.Sin(frameFactor * MathHelper.Pi);
 
-            DieAngleDown += elapseSeconds * (2.5f + frameFactor);
+            DieAngleDown += elapsedSeconds * (2.5f + frameFactor);
 
             float yaw = this.Yaw + YawAngle + (frameFactor * DieRandomAngleY);
             float pitch = -DieAngleDown * direction;

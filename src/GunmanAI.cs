@@ -363,7 +363,7 @@ namespace XnaGame
             }
         }
 
-        void UpdateMoving(float elapseSeconds, XObjectPool objects3D)
+        void UpdateMoving(float elapsedSeconds, XObjectPool objects3D)
         {
             // Distance is measured on the ground plane only, squared, so 400 means 20 units.
             float distance = Vector2.DistanceSquared(new Vector2(WayPoint[WayPointStep].X, WayPoint[WayPointStep].Z), new Vector2(position.X, position.Z));
@@ -389,7 +389,7 @@ namespace XnaGame
             }
             else
             {
-                AimToPosition(WayPoint[0], elapseSeconds);
+                AimToPosition(WayPoint[0], elapsedSeconds);
                 float tspeed = dexterity;
                 if (Strafe == 0)
                     tspeed = tspeed * 200f;
@@ -397,7 +397,7 @@ namespace XnaGame
                     tspeed = tspeed * 50f;
 
                 if (tspeed != this.speed)
-                    Helper.UpdateFactor(ref this.speed, tspeed, this.Acceleration, elapseSeconds);
+                    Helper.UpdateFactor(ref this.speed, tspeed, this.Acceleration, elapsedSeconds);
             }
 
             if (Strafe == 0)
@@ -421,7 +421,7 @@ namespace XnaGame
                 return false;
             }
 
-            float tElapseSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float elapsedSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // Reloads only when both guns are empty.
             if (this.GunAmmo[0] == 0 && this.GunAmmo[1] == 0)
@@ -480,7 +480,7 @@ namespace XnaGame
                     Unholster();
                 }
 
-                if (AimToPosition(Target.Position, tElapseSeconds))
+                if (AimToPosition(Target.Position, elapsedSeconds))
                 {
                     if (!loading)
                     {
@@ -496,7 +496,7 @@ namespace XnaGame
 
             if (AutoMove)
             {
-                UpdateMoving(tElapseSeconds, objects3D);
+                UpdateMoving(elapsedSeconds, objects3D);
             }
 
             // Shooter is cleared each frame; it lasts one update unless set again.

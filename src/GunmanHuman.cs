@@ -69,7 +69,7 @@ namespace XnaGame
         /// and the enemy ring from the hit. Clears Aim when nothing is hit or when the hit is a
         /// human gunman.
         /// </summary>
-        void CalculateAim(XObjectPool objects3D, float elapseSeconds)
+        void CalculateAim(XObjectPool objects3D, float elapsedSeconds)
         {
             // Calcular mira. Solo con un brazo armado
             // Recto de frente para el jugador
@@ -115,7 +115,7 @@ namespace XnaGame
 
                 // Pulse: grows by 10 per second and wraps from 16 back to 1, about 1.5 s per
                 // cycle.
-                AimSize += elapseSeconds * 10f;
+                AimSize += elapsedSeconds * 10f;
                 if (AimSize > 16f)
                     AimSize = 1f;
 
@@ -133,7 +133,7 @@ namespace XnaGame
                     Gunman enemy = CollisionManager.CData.xobject as Gunman;
                     // The ring shrinks by 20 per second and goes back to 50 once under 30, about a
                     // 1 s cycle. Starting from 0, it first snaps to 50.
-                    Aim2Size -= elapseSeconds * 20f;
+                    Aim2Size -= elapsedSeconds * 20f;
                     if (Aim2Size < 30f)
                         Aim2Size = 50f;
 
