@@ -959,32 +959,32 @@ namespace XnaGame
             }
 
             //Check for end loading
-            int c = 0;
+            int fullGuns = 0;
             if (GunRight == null)
             {
-                c++;
+                fullGuns++;
             }
             else
             {
                 if (GunAmmo[0] == 6)
                 {
-                    c++;
+                    fullGuns++;
                 }
             }
 
             if (GunLeft == null)
             {
-                c++;
+                fullGuns++;
             }
             else
             {
                 if (GunAmmo[1] == 6)
                 {
-                    c++;
+                    fullGuns++;
                 }
             }
 
-            if ((c == 2) || (Ammo45 == 0))
+            if ((fullGuns == 2) || (Ammo45 == 0))
             {
                 if (GunRight != null)
                 {
@@ -1145,11 +1145,11 @@ namespace XnaGame
             float fEndurance = MathHelper.Lerp(0.8f, 1f,
                 (100f - this.gunmanData.Endurance) / 100f);
 
-            float n = 40 - 20;//range of damege (min, max)
-            float e = 20f;//min damage
+            float damageRange = 40 - 20;//range of damege (min, max)
+            float minDamage = 20f;//min damage
             //inverse relation (the more distance the less damage)
-            float fDistance = MathHelper.Lerp(e, e + n, (5000 - distance) / 5000);
-            fDistance += (float)Helper.Random.Next(0, 11); //the random factor of hit
+            float baseDamage = MathHelper.Lerp(minDamage, minDamage + damageRange, (5000 - distance) / 5000);
+            baseDamage += (float)Helper.Random.Next(0, 11); //the random factor of hit
 
             float fDamage = 0;
 
@@ -1178,7 +1178,7 @@ namespace XnaGame
 
                 fDamage = MathHelper.Min((fDamage * 0.1f), 0.4f);
 
-                fDamage *= fDistance * fEndurance; //the original distance gives the damage
+                fDamage *= baseDamage * fEndurance; //the original distance gives the damage
             }
             else
             {
@@ -1192,7 +1192,7 @@ namespace XnaGame
 
                 modifier *= 0.1f;
 
-                fDamage = fDistance * fEndurance * modifier;
+                fDamage = baseDamage * fEndurance * modifier;
             }
 
             GunmanHuman player = null;
@@ -1238,7 +1238,7 @@ namespace XnaGame
             // range). With these numbers it never plays.
             if ((Health - fDamage) > 0)
             {
-                if (fDistance > 60)
+                if (baseDamage > 60)
                 {
                     Yell(0);
                 }
