@@ -473,7 +473,7 @@ namespace XnaGame
                 for (int i = 0; i < 2; i++)
                 {
                     particles.GetParticleSystem(2).AddParticle(position +
-                        (direction * (float)i * 10), gunmanSpeed);
+                        (direction * i * 10), gunmanSpeed);
                 }
 
                 //inaccurate
@@ -1149,7 +1149,7 @@ namespace XnaGame
             float minDamage = 20f;//min damage
             //inverse relation (the more distance the less damage)
             float baseDamage = MathHelper.Lerp(minDamage, minDamage + damageRange, (5000 - distance) / 5000);
-            baseDamage += (float)Helper.Random.Next(0, 11); //the random factor of hit
+            baseDamage += Helper.Random.Next(0, 11); //the random factor of hit
 
             float fDamage = 0;
 
@@ -1253,7 +1253,7 @@ namespace XnaGame
                 if (this is GunmanHuman)
                 {
                     GameApp.Instance.VibrationManager.Shoot(
-                        ((GunmanHuman)this).Index, fDamage);
+                        this.Index, fDamage);
 
                     GameHelper.AddSignal2DItem(((Gunman)shooter).index);
                 }

@@ -76,10 +76,10 @@ namespace XnaGame
             float yaw = MathHelper.WrapAngle(Yaw + MathHelper.Pi) ;
             // Spherical to cartesian: theta is the pitch, so a theta of 0 gives a level ray of
             // unit length.
-            float num1 = (float)Math.Cos((double)theta);
-            AimDirection.X = num1 * (float)Math.Sin((double)yaw);
-            AimDirection.Y = (float)Math.Sin((double)theta);
-            AimDirection.Z = num1 * (float)Math.Cos((double)yaw);
+            float num1 = (float)Math.Cos(theta);
+            AimDirection.X = num1 * (float)Math.Sin(yaw);
+            AimDirection.Y = (float)Math.Sin(theta);
+            AimDirection.Z = num1 * (float)Math.Cos(yaw);
             // Intersection
             CollisionDetection.RayLREx(
                 this,
@@ -739,7 +739,7 @@ namespace XnaGame
                 Aim = false;
 
             // Convert the control (user) theta to the arm's AimRot。
-            AnimationManager.AimRot = -(float)theta;
+            AnimationManager.AimRot = -theta;
 
             if (rightAnimation == BipedArmAnimation.Fire2)
             {

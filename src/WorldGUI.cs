@@ -250,7 +250,7 @@ namespace XnaGame
             int rf = index / 2;
             int cf = index - (rf*2);
             Microsoft.Xna.Framework.Rectangle myRectangle = new Microsoft.Xna.Framework.Rectangle(cf * 128, rf * 128, 128, 128);
-            spriteBatch.Draw((Texture2D)GameApp.Instance.Res.PlayerPic, new Microsoft.Xna.Framework.Rectangle((int)position.X + 6, (int)position.Y + 2, 96, 96), myRectangle, colorPicture);
+            spriteBatch.Draw(GameApp.Instance.Res.PlayerPic, new Microsoft.Xna.Framework.Rectangle((int)position.X + 6, (int)position.Y + 2, 96, 96), myRectangle, colorPicture);
 
             // Holsters is a bit mask: bit 1 shows the left gun (GunAmmo[1]), bit 0 the right gun
             // (GunAmmo[0]).
@@ -377,7 +377,7 @@ namespace XnaGame
             int rf = index / 2;
             int cf = index - (rf*2);
             Microsoft.Xna.Framework.Rectangle myRectangle = new Microsoft.Xna.Framework.Rectangle(cf * 128, rf * 128, 128, 128);
-            spriteBatch.Draw((Texture2D)GameApp.Instance.Res.PlayerPic, new Microsoft.Xna.Framework.Rectangle((int)position.X + 6, (int)position.Y + 2, 96, 96), myRectangle, colorInfo);
+            spriteBatch.Draw(GameApp.Instance.Res.PlayerPic, new Microsoft.Xna.Framework.Rectangle((int)position.X + 6, (int)position.Y + 2, 96, 96), myRectangle, colorInfo);
             if (index == 0 || index == 2)
             {
                 position += new Vector2(108, 0);
