@@ -486,7 +486,7 @@ namespace XnaGame
                 float thetaP = MathHelper.ToRadians(((float)Helper.Random.NextDouble() - 0.5f) * curInaccuracy);
 
                 //get the fire direction
-                float yaw = MathHelper.WrapAngle(this.Yaw + thetaY + MathHelper.PiOver4 * 4);
+                float yaw = MathHelper.WrapAngle(this.Yaw + thetaY + MathHelper.Pi);
 
                 float planeLength = (float)Math.Cos(theta  + thetaP);
 
