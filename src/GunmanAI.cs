@@ -14,7 +14,7 @@ namespace XnaGame
 
         bool GunsInHolsters = true;
 
-        int Agressivity;
+        int Aggressivity;
         float Dist2Target;
         float MinDist2Target;
         bool Blocked;
@@ -26,10 +26,10 @@ namespace XnaGame
         public GunmanAI(int index, Microsoft.Xna.Framework.Graphics.Model model, ModelAnimationData animationData)
             : base(index, model, animationData)
         {
-            // Agressivity is 0 to 5. The preferred distance is (8-A)*125, squared for comparison.
+            // Aggressivity is 0 to 5. The preferred distance is (8-A)*125, squared for comparison.
             // For example, A=0 gives 1000 units, or 1000000 squared.
-            Agressivity = Helper.Random.Next(6);
-            MinDist2Target = (8-Agressivity) * 125;
+            Aggressivity = Helper.Random.Next(6);
+            MinDist2Target = (8-Aggressivity) * 125;
             MinDist2Target *= MinDist2Target;
         }
 
@@ -255,34 +255,34 @@ namespace XnaGame
         /// </summary>
         public void CalculatePathSoundEmitter(Gunman emitter, XObjectPool objects3D)
         {            
-            Vector3 tdirection = emitter.Target.Position;
-            if (!CheckGoRay(ref this.position, ref tdirection, objects3D))
+            Vector3 tpoint = emitter.Target.Position;
+            if (!CheckGoRay(ref this.position, ref tpoint, objects3D))
             {
                 Shooter = emitter.Target;
                 return;
             }
              
-            Vector3 soundpoint = emitter.Position - tdirection;        
+            Vector3 soundpoint = emitter.Position - tpoint;        
             Vector3 normal;
             Vector3.Normalize(ref soundpoint, out normal);
             float tLength = soundpoint.Length();
             // Step length is 100, or length/5 past 500 units, so the five steps can cover the
             // whole distance.
-            float numSubs = 100;
+            float stepLength = 100;
             if(tLength > 500f)
             {
-                numSubs = tLength/5;
+                stepLength = tLength/5;
             }
 
-            normal *= numSubs;
+            normal *= stepLength;
             int c;
             for(c=0; c<5; c++)
             {
-                tdirection += normal;
-                if (!CheckGoRay(ref this.position, ref tdirection, objects3D))
+                tpoint += normal;
+                if (!CheckGoRay(ref this.position, ref tpoint, objects3D))
                 {
-                    DesiredGo = tdirection;
-                    WayPoint[0] = tdirection;
+                    DesiredGo = tpoint;
+                    WayPoint[0] = tpoint;
                     WayPointStep = 0;
                     Move(0);
                     return;
@@ -331,8 +331,8 @@ namespace XnaGame
 
         void LookAt(Vector3 destination)
         {
-            float tangle = XMath.VectorYaw(destination - position);
-            float tAngle = -MathHelper.WrapAngle(tangle - this.Yaw);
+            float tYaw = XMath.VectorYaw(destination - position);
+            float tAngle = -MathHelper.WrapAngle(tYaw - this.Yaw);
 
             // Within about 80 degrees only the head turns; anything wider turns the whole body.
             if (tAngle > -1.4f && tAngle < 1.4f)
@@ -341,7 +341,7 @@ namespace XnaGame
                 return;
             }
 
-            TurnTowards(tangle);
+            TurnTowards(tYaw);
         }
 
         void Fire()
