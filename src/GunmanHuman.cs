@@ -45,19 +45,19 @@ namespace XnaGame
         {
             // The time of fire is read from the player's accumulated play time, so the gaps
             // between shots are measured in game time.
-            TimeSpan timeEllapsed = GameApp.Instance.GData.Player[index].Stats.Time;
-            TimeSpan ellapsedTime = timeEllapsed - lastFire;
+            TimeSpan fireTime = GameApp.Instance.GData.Player[index].Stats.Time;
+            TimeSpan sinceLastFire = fireTime - lastFire;
             // Accuracy factor from the gap since the last shot. Under 4 s it falls by 0.15 per
             // second (1 s gives 0.85, 3 s gives 0.55); from 4 s it grows by 0.12 per second (4 s
             // gives 0.48, 9 s gives 1.08, clamped to 1).
-            if (ellapsedTime < TimeSpan.FromSeconds(4))
-                AccFireRate = 1f - (0.15f * (float)ellapsedTime.TotalSeconds);
+            if (sinceLastFire < TimeSpan.FromSeconds(4))
+                AccFireRate = 1f - (0.15f * (float)sinceLastFire.TotalSeconds);
             else
-                AccFireRate = 0.12f * (float)ellapsedTime.TotalSeconds;
+                AccFireRate = 0.12f * (float)sinceLastFire.TotalSeconds;
             // Always kept within 0.4 to 1, so a very short or very long gap cannot push it out of
             // range.
             AccFireRate = MathHelper.Clamp(AccFireRate, 0.4f, 1f);
-            lastFire = timeEllapsed;
+            lastFire = fireTime;
             if (onehand)
                 AnimationManager.Fire(hand, GunAmmo[hand]);
             else
@@ -76,10 +76,10 @@ namespace XnaGame
             float yaw = MathHelper.WrapAngle(Yaw + MathHelper.Pi) ;
             // Spherical to cartesian: theta is the pitch, so a theta of 0 gives a level ray of
             // unit length.
-            float num1 = (float)Math.Cos(theta);
-            AimDirection.X = num1 * (float)Math.Sin(yaw);
+            float planeLength = (float)Math.Cos(theta);
+            AimDirection.X = planeLength * (float)Math.Sin(yaw);
             AimDirection.Y = (float)Math.Sin(theta);
-            AimDirection.Z = num1 * (float)Math.Cos(yaw);
+            AimDirection.Z = planeLength * (float)Math.Cos(yaw);
             // Intersection
             CollisionDetection.RayLREx(
                 this,
@@ -166,9 +166,9 @@ namespace XnaGame
                     XObject gunman = objects3D.Item[i];
                     if (gunman.Enabled)
                     {
-                        float elang = XMath.VectorsAngle(AimDirection, (gunman.Position - position));
+                        float gunmanAngle = XMath.VectorsAngle(AimDirection, (gunman.Position - position));
 
-                        if (elang > angle)
+                        if (gunmanAngle > angle)
                             continue;
 
                         Vector3 direction = Vector3.Normalize(gunman.Position - position);
@@ -188,7 +188,7 @@ namespace XnaGame
                             {
                                 // Narrowing the cone to this angle makes later candidates win only
                                 // when they are closer to the aim direction.
-                                angle = elang;
+                                angle = gunmanAngle;
                                 Target = gunman;
                             }
                         }
@@ -344,21 +344,21 @@ namespace XnaGame
             Vector2 padR = input.padState[index].ThumbSticks.Right;
 
             float newVelocity = 0;
-            float YawDesired = 0;
-            float newTheta = 0;
+            float desiredYawAngle = 0;
+            float moveRate = 0;
 
             // Update movement
             if (!ModeAuto)
             {
                 // Stick deflection scaled by dexterity. Any non-zero input is raised to at least
                 // 0.25, so small deflections still move at a visible speed.
-                newTheta = padL.Length() * dexterity;
+                moveRate = padL.Length() * dexterity;
                 Strafe = 0;
-                if (newTheta > 0)
+                if (moveRate > 0)
                 {
                     float desiredYaw = (float)Math.Atan2(padL.X, padL.Y);
-                    if (newTheta < 0.25f)
-                        newTheta = 0.25f;
+                    if (moveRate < 0.25f)
+                        moveRate = 0.25f;
                     // We are on a strafing angle and we are not moving forward
                     if (IsStrafeAngle(desiredYaw) && AnimationManager.LegsAnimation != BipedLegsAnimation.Walk)
                     {
@@ -372,9 +372,9 @@ namespace XnaGame
                         // rotating to face the moving direction.
                         if (IsStrafeAngle(desiredYaw))
                         {
-                            newTheta *= 0.8f;
-                            if (newTheta < 0.25f)
-                                newTheta = 0.25f;
+                            moveRate *= 0.8f;
+                            if (moveRate < 0.25f)
+                                moveRate = 0.25f;
                         }
                         // input is a backwards direction, moving relatively to
                         // our body
@@ -382,16 +382,16 @@ namespace XnaGame
                         {
                             // Backward: the speed turns negative and is kept at magnitude 0.25 or
                             // more; the yaw is flipped so the body keeps facing forward.
-                            newTheta = -newTheta * 0.8f;
-                            if (newTheta > -0.25f) newTheta = -0.25f;
+                            moveRate = -moveRate * 0.8f;
+                            if (moveRate > -0.25f) moveRate = -0.25f;
                             // desiredYaw is in the opposite direction
                             desiredYaw = MathHelper.WrapAngle(desiredYaw - MathHelper.Pi);
                         }
 
-                        newVelocity = 200f * newTheta;
-                        YawDesired = -desiredYaw;
+                        newVelocity = 200f * moveRate;
+                        desiredYawAngle = -desiredYaw;
                         LegsAnimation = BipedLegsAnimation.Walk;
-                        LegsAnimationPlaybackRate = newTheta;
+                        LegsAnimationPlaybackRate = moveRate;
                     }
                     else
                     {
@@ -401,19 +401,19 @@ namespace XnaGame
                             Strafe = 1;
                             // The yaw is set against the side direction so that the sideways stick
                             // angle maps to a body angle near zero.
-                            YawDesired = MathHelper.WrapAngle(MathHelper.PiOver2 - desiredYaw);
+                            desiredYawAngle = MathHelper.WrapAngle(MathHelper.PiOver2 - desiredYaw);
                         }
                         else
                         {
                             Strafe = -1;
-                            YawDesired = MathHelper.WrapAngle(-(MathHelper.PiOver2 + desiredYaw));
+                            desiredYawAngle = MathHelper.WrapAngle(-(MathHelper.PiOver2 + desiredYaw));
                         }
 
-                        newVelocity = 50f * newTheta;
+                        newVelocity = 50f * moveRate;
                         LegsAnimation = BipedLegsAnimation.Strafe;
                         // Strafe is ±1, so the sign of the playback rate runs the strafe clip in
                         // the matching direction.
-                        LegsAnimationPlaybackRate = newTheta * Strafe;
+                        LegsAnimationPlaybackRate = moveRate * Strafe;
                     }
                 }
                 else
@@ -457,9 +457,9 @@ namespace XnaGame
 
                 if (AutoMove)
                 {
-                    newTheta = 3f;
-                    newVelocity = 200f * newTheta;
-                    LegsAnimationPlaybackRate = newTheta;
+                    moveRate = 3f;
+                    newVelocity = 200f * moveRate;
+                    LegsAnimationPlaybackRate = moveRate;
 
                     CollisionDetection.XMObject(
                         this,
@@ -488,17 +488,17 @@ namespace XnaGame
             if (newVelocity != speed)
                 Helper.UpdateFactor(ref speed, newVelocity, Acceleration, elapsedSeconds);
 
-            if (YawDesired != YawAngle)
-                Helper.UpdateFactor(ref YawAngle, YawDesired, YawSpeed, elapsedSeconds);
+            if (desiredYawAngle != YawAngle)
+                Helper.UpdateFactor(ref YawAngle, desiredYawAngle, YawSpeed, elapsedSeconds);
 
-            float input_rightStickAngle = padR.Y;
+            float pitchInput = padR.Y;
             // With auto-centre on, no pitch input and movement input present, theta eases back to
             // level; otherwise the right stick Y changes pitch at 2 rad/s within thetaMin and
             // thetaMax.
-            if (input_rightStickAngle == 0 && GameApp.Instance.GData.Options.AutoCenter && newTheta != 0)
+            if (pitchInput == 0 && GameApp.Instance.GData.Options.AutoCenter && moveRate != 0)
                 Helper.UpdateFactor(ref theta, 0, 1f, elapsedSeconds);
             else
-                theta = MathHelper.Clamp(theta + input_rightStickAngle * elapsedSeconds * 2,
+                theta = MathHelper.Clamp(theta + pitchInput * elapsedSeconds * 2,
                     thetaMin, thetaMax);
         }
 
@@ -512,27 +512,27 @@ namespace XnaGame
             Vector2 padR = input.padState[index].ThumbSticks.Right;
 
             float newSpeed = 0;
-            float newTheta = 0;
+            float moveRate = 0;
             Strafe = 0;
 
             // Turn in the desired direction moving right and move forward
             if (!ModeAuto)
             {
-                newTheta = padL.Length();
+                moveRate = padL.Length();
                 // A dead zone of 0.2 on the left stick; below it the legs are idle.
-                if (newTheta > 0.2f)
+                if (moveRate > 0.2f)
                 {
-                    newTheta *= dexterity;
+                    moveRate *= dexterity;
                     float desiredYaw = (float)Math.Atan2(-padL.X, padL.Y);
 
-                    if (newTheta < 0.25f)
-                        newTheta = 0.25f;
+                    if (moveRate < 0.25f)
+                        moveRate = 0.25f;
 
                     UpdateYaw(MathHelper.WrapAngle(desiredYaw + GameApp.Instance.GData.CameraAzimuth), elapsedSeconds);
 
-                    newSpeed = 200f * newTheta;
+                    newSpeed = 200f * moveRate;
                     LegsAnimation = BipedLegsAnimation.Walk;
-                    LegsAnimationPlaybackRate = newTheta;
+                    LegsAnimationPlaybackRate = moveRate;
                 }
                 else
                     LegsAnimation = BipedLegsAnimation.Idle;
@@ -562,9 +562,9 @@ namespace XnaGame
 
                 if (AutoMove)
                 {
-                    newTheta = 3f;
-                    newSpeed = 200f * newTheta;
-                    LegsAnimationPlaybackRate = newTheta;
+                    moveRate = 3f;
+                    newSpeed = 200f * moveRate;
+                    LegsAnimationPlaybackRate = moveRate;
 
                     CollisionDetection.XMObject(
                         this,
@@ -594,11 +594,11 @@ namespace XnaGame
             if (YawAngle != 0)
                 Helper.UpdateFactor(ref YawAngle, 0, YawSpeed, elapsedSeconds);
 
-            float newTheta2 = padR.Y;
-            if (newTheta2 == 0 && GameApp.Instance.GData.Options.AutoCenter && newTheta != 0)
+            float pitchInput = padR.Y;
+            if (pitchInput == 0 && GameApp.Instance.GData.Options.AutoCenter && moveRate != 0)
                 Helper.UpdateFactor(ref theta, 0, 1f, elapsedSeconds);
             else
-                theta = MathHelper.Clamp(theta + newTheta2 * elapsedSeconds * 2,
+                theta = MathHelper.Clamp(theta + pitchInput * elapsedSeconds * 2,
                     thetaMin, thetaMax);
         }
 
@@ -630,8 +630,8 @@ namespace XnaGame
             }
 
             // Update ARMS ANIMATION updating triggers
-            bool input_L3 = input.IsButtonDown(index, Buttons.RightShoulder);
-            bool input_R3 = input.IsButtonDown(index, Buttons.LeftShoulder);
+            bool rightShoulder = input.IsButtonDown(index, Buttons.RightShoulder);
+            bool leftShoulder = input.IsButtonDown(index, Buttons.LeftShoulder);
             BipedArmAnimation rightAnimation = AnimationManager.ArmAnimation[0];
             BipedArmAnimation leftAnimation = AnimationManager.ArmAnimation[1];
             // ****************GUN RIGHT *****************************
@@ -649,7 +649,7 @@ namespace XnaGame
                 }
                 if (rightAnimation == BipedArmAnimation.Aim)
                 {
-                    if(!input_L3)
+                    if(!rightShoulder)
                         Fire(0, true);
                 }
             }
@@ -665,14 +665,14 @@ namespace XnaGame
                 }
                 if (leftAnimation == BipedArmAnimation.Aim)
                 {
-                    if(!input_R3)
+                    if(!leftShoulder)
                         Fire(1, true);
                 }
             }
             // ****************GUN RIGHT *****************************
             if (input.IsTriggerRightDown(index))
             {
-                if (input_L3 && GunRight != null)
+                if (rightShoulder && GunRight != null)
                 {
                     // Shoulder plus trigger: with both guns aimed, the other gun is holstered
                     // first. Fire2 fires while this arm aims alone or is already in Fire2; the
@@ -697,7 +697,7 @@ namespace XnaGame
             // ****************GUN LEFT *****************************
             if (input.IsTriggerLeftDown(index))
             {
-                if (input_R3 && GunLeft != null)
+                if (leftShoulder && GunLeft != null)
                 {
                     if (!loading)
                     {
@@ -745,12 +745,12 @@ namespace XnaGame
             {
                 // Two-handed fire ends when the shoulder and trigger are both released, or when an
                 // auto reload is pending.
-                if(!input_L3 && !input.IsTriggerRightDown(index) || AutoReload)
+                if(!rightShoulder && !input.IsTriggerRightDown(index) || AutoReload)
                     AnimationManager.EndFire2(0);
             }
             if (leftAnimation == BipedArmAnimation.Fire2)
             {
-                if(!input_R3 && !input.IsTriggerLeftDown(index) || AutoReload)
+                if(!leftShoulder && !input.IsTriggerLeftDown(index) || AutoReload)
                     AnimationManager.EndFire2(1);
             }
 
