@@ -150,7 +150,7 @@ namespace XnaGame
         /// </summary>
         private void RotateArm(int arm, float angle, bool blocked)
         {
-            int first = arm * 14;
+            int boneOffset = arm * 14;
 
             if (blocked)
             {
@@ -164,15 +164,15 @@ namespace XnaGame
 
                 Matrix shoulder = Matrix.CreateRotationX(angle);
 
-                BoneTransforms[8 + first] = BoneTransforms[8 + first] * shoulder;
-                BoneTransforms[9 + first] = BoneTransforms[9 + first] * up;
-                BoneTransforms[10 + first] = BoneTransforms[10 + first] * collar;
+                BoneTransforms[8 + boneOffset] = BoneTransforms[8 + boneOffset] * shoulder;
+                BoneTransforms[9 + boneOffset] = BoneTransforms[9 + boneOffset] * up;
+                BoneTransforms[10 + boneOffset] = BoneTransforms[10 + boneOffset] * collar;
             }
             else
             {
                 Matrix torotate = Matrix.CreateRotationY(angle * 0.3f);
-                BoneTransforms[9 + first] = BoneTransforms[9 + first] * torotate;
-                BoneTransforms[10 + first] = BoneTransforms[10 + first] * torotate;
+                BoneTransforms[9 + boneOffset] = BoneTransforms[9 + boneOffset] * torotate;
+                BoneTransforms[10 + boneOffset] = BoneTransforms[10 + boneOffset] * torotate;
             }
         }
         #endregion Head
