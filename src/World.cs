@@ -158,11 +158,11 @@ namespace XnaGame
             // The enemy is projected onto a point 250 units from the camera target in its
             // direction, on the ground plane, so the on-screen arrow points the right way even
             // when the enemy is far off.
-            Vector3 EnemyDir = Objects3D.Item[index].Position; EnemyDir.Y = 0;
-            Vector3 Dir = EnemyDir - CameraTarget; Vector3.Normalize(ref Dir, out Dir);
-            EnemyDir = CameraTarget + Dir * 250;
+            Vector3 EnemyPos = Objects3D.Item[index].Position; EnemyPos.Y = 0;
+            Vector3 Dir = EnemyPos - CameraTarget; Vector3.Normalize(ref Dir, out Dir);
+            EnemyPos = CameraTarget + Dir * 250;
             XMath.Point3DToScreen2D(ref CameraTarget, ref Camera.FrustumMatrix, out P1);
-            XMath.Point3DToScreen2D(ref EnemyDir, ref Camera.FrustumMatrix, out P2);
+            XMath.Point3DToScreen2D(ref EnemyPos, ref Camera.FrustumMatrix, out P2);
             int sig = XMath.ScreenBorderIntersection(ref P1, ref P2, out sigP);
             // Signal items are indexed from 0 for the first object after the four player slots,
             // hence index - 4.
@@ -175,7 +175,7 @@ namespace XnaGame
         /// </summary>
         void CalculateCameraTarget()
         {
-            Vector3 copy = CameraTarget;
+            Vector3 previousTarget = CameraTarget;
             int PlayersCount = 0;
             int ActivePlayers = 0;
             CameraTarget = Vector3.Zero;
@@ -190,7 +190,7 @@ namespace XnaGame
             }
             CameraTarget.Y = 0;
             if (ActivePlayers > 0) CameraTarget /= ActivePlayers;
-            else CameraTarget = copy;//если все умерли то оставляем последнюю позицию
+            else CameraTarget = previousTarget;//если все умерли то оставляем последнюю позицию
             // Multiplayer counts every human slot, dead or alive, so it stays true while a partner
             // lies down.
             if (PlayersCount > 1) Multiplayer = true;
@@ -525,13 +525,13 @@ namespace XnaGame
                         if (AlivePlayers > 1)
                         {
                             Vector2 sp = XMath.Point3DToScreen2D(g.Position, ref FrustumMatrix);
-                            int m = XMath.MinDistanceScreenBorders(sp);
+                            int edgeDistance = XMath.MinDistanceScreenBorders(sp);
                             // Within 40 pixels of the edge the player may not move away from the
                             // group; a negative value means the player is already off screen,
                             // which starts the hide timer.
-                            if (m < 40)
+                            if (edgeDistance < 40)
                             {
-                                if (m < 0)
+                                if (edgeDistance < 0)
                                 {
                                     PlayerHideTime[i] += gameTime.ElapsedGameTime;
                                     if (PlayerHideTime[i] > MaxPlayerHideTime && !g.ModeAuto) g.SetModeAuto(CameraTarget);
@@ -539,8 +539,7 @@ namespace XnaGame
 
                                 if (!g.ModeAuto)
                                 {
-                                    Vector3 Dist = CameraTarget - P;
-                                    float PlayerCameraDist = Dist.Length();
+                                    float PlayerCameraDist = (CameraTarget - P).Length();
 
                                     if ((CameraTarget - g.Position).Length() > PlayerCameraDist)
                                         g.ResetPosition(P);
