@@ -38,7 +38,7 @@ namespace XnaGame
         FadeInfo[] infoEx = new FadeInfo[4];
 
         FadeInfo warningFade;
-        int warningText;
+        int warningCode;
         bool warningExitCity;
         
         TimeSpan infoExTransitionTime = TimeSpan.FromMilliseconds(500);
@@ -49,9 +49,9 @@ namespace XnaGame
         /// </summary>
         int[] NumberArray = new int[6];
 
-        private Vector2 GetDeltaPosition( int angle )
+        private Vector2 GetDeltaPosition( int chamber )
         {
-            return new Vector2(DeltaPos[angle, 0], DeltaPos[angle, 1]);
+            return new Vector2(DeltaPos[chamber, 0], DeltaPos[chamber, 1]);
         }
 
         private ScreenManager ScreenManager;
@@ -212,11 +212,10 @@ namespace XnaGame
         {
             Vector2 position = InfoPlayerPosition(index);
             float alpha = TransitionAlpha * 0.8f;
-            float aux = 0.8f;
             
             Microsoft.Xna.Framework.Color colorHealth = Microsoft.Xna.Framework.Color.White;
             Microsoft.Xna.Framework.Color colorInfo = Microsoft.Xna.Framework.Color.White * alpha;
-            Microsoft.Xna.Framework.Color colorPicture = colorInfo * aux;
+            Microsoft.Xna.Framework.Color colorPicture = colorInfo * 0.8f;
             GunmanHuman gunman = GameApp.Instance.GData.Objects3D.Item[index] as GunmanHuman;
 
             if ( gunman == null )
@@ -247,9 +246,9 @@ namespace XnaGame
             }
 
             // The portrait sheet is a 2x2 grid of 128-pixel cells; slot 3 uses row 1, column 1.
-            int rf = index / 2;
-            int cf = index - (rf*2);
-            Microsoft.Xna.Framework.Rectangle myRectangle = new Microsoft.Xna.Framework.Rectangle(cf * 128, rf * 128, 128, 128);
+            int row = index / 2;
+            int column = index - (row*2);
+            Microsoft.Xna.Framework.Rectangle myRectangle = new Microsoft.Xna.Framework.Rectangle(column * 128, row * 128, 128, 128);
             spriteBatch.Draw(GameApp.Instance.Res.PlayerPic, new Microsoft.Xna.Framework.Rectangle((int)position.X + 6, (int)position.Y + 2, 96, 96), myRectangle, colorPicture);
 
             // Holsters is a bit mask: bit 1 shows the left gun (GunAmmo[1]), bit 0 the right gun
@@ -307,7 +306,7 @@ namespace XnaGame
         {
             Vector2 position = InfoPlayerPosition(index);
             SpriteFont font = GameApp.Instance.Res.FontHand;
-            PlayerData players = GameApp.Instance.GData.Player[index];
+            PlayerData player = GameApp.Instance.GData.Player[index];
             float alpha = TransitionAlpha * 0.8f;
             alpha *= infoEx[index].alpha;
 
@@ -331,9 +330,9 @@ namespace XnaGame
                 position.Y -= 160;
             }
 
-            DrawAbility(spriteBatch, 0, players.Endurance, position + new Vector2(0, 0), alpha);
-            DrawAbility(spriteBatch, 1, players.Agility, position + new Vector2(0, 16), alpha); 
-            DrawAbility(spriteBatch, 2, players.Accuracy, position + new Vector2(0, 32), alpha);
+            DrawAbility(spriteBatch, 0, player.Endurance, position + new Vector2(0, 0), alpha);
+            DrawAbility(spriteBatch, 1, player.Agility, position + new Vector2(0, 16), alpha); 
+            DrawAbility(spriteBatch, 2, player.Accuracy, position + new Vector2(0, 32), alpha);
 
             if (index < 2)
             {
@@ -346,14 +345,14 @@ namespace XnaGame
 
             Microsoft.Xna.Framework.Color colorInfo = Microsoft.Xna.Framework.Color.Yellow * alpha;
             StringBuilder text = ScreenManager.Text;
-            int shots = players.Stats.Shots;
-            int hits = players.Stats.Hits;
+            int shots = player.Stats.Shots;
+            int hits = player.Stats.Hits;
             int percent = 0;
             // Accuracy is integer percent; with no shots it stays 0 so there is no division by
             // zero.
             if (shots > 0)
                 percent = hits * 100 / shots;
-            spriteBatch.DrawString(font, text.Format(Strings.StatsKills, players.Stats.Kills), position, colorInfo);
+            spriteBatch.DrawString(font, text.Format(Strings.StatsKills, player.Stats.Kills), position, colorInfo);
             spriteBatch.DrawString(font, text.Format(Strings.StatsShots, shots), position + new Vector2(0, 19), colorInfo);
             spriteBatch.DrawString(font, text.Format(Strings.StatsHits, hits, percent), position + new Vector2(0, 38), colorInfo);
         }
@@ -374,9 +373,9 @@ namespace XnaGame
                 spriteBatch.Draw(texture, position, new Microsoft.Xna.Framework.Rectangle(0, 52, 108, 108), colorInfo);
             }
 
-            int rf = index / 2;
-            int cf = index - (rf*2);
-            Microsoft.Xna.Framework.Rectangle myRectangle = new Microsoft.Xna.Framework.Rectangle(cf * 128, rf * 128, 128, 128);
+            int row = index / 2;
+            int column = index - (row*2);
+            Microsoft.Xna.Framework.Rectangle myRectangle = new Microsoft.Xna.Framework.Rectangle(column * 128, row * 128, 128, 128);
             spriteBatch.Draw(GameApp.Instance.Res.PlayerPic, new Microsoft.Xna.Framework.Rectangle((int)position.X + 6, (int)position.Y + 2, 96, 96), myRectangle, colorInfo);
             if (index == 0 || index == 2)
             {
@@ -402,7 +401,7 @@ namespace XnaGame
 
             // Warning codes: 0 exit town, 1 and 2 out of ammo, 3 add player; other codes draw
             // nothing.
-            switch (warningText)
+            switch (warningCode)
             {
                 case 0:
                     DrawText.Normal(spriteBatch, font, Strings.WarningExitCity, position, Microsoft.Xna.Framework.Color.Yellow * alpha, 1, 1);
@@ -433,7 +432,7 @@ namespace XnaGame
                 infoEx[index].fade = -1;
         }
 
-        public void WarningInfo(int warningMessage)
+        public void WarningInfo(int code)
         {
             // A repeated warning while fully visible just resets its timer and swaps the text; one
             // that is fading out fades back in.
@@ -441,9 +440,9 @@ namespace XnaGame
                 warningFade.fade = 1;
 
             warningFade.time = TimeSpan.Zero;
-            warningText = warningMessage;
+            warningCode = code;
             // Only the exit-town warning is dismissed early by CheckWarningExitCity.
-            if (warningMessage == 0)
+            if (code == 0)
             {
                 warningExitCity = true;
             }
