@@ -147,7 +147,7 @@ namespace XnaGame
                     GameHelper.IncreaseAbility(i, 2);
                     // Bonus grows with the town's stars: with 2 stars each active player gets 3
                     // times ScoreBonus[3].
-                    Player.Score += (CurrentCity.Stars + 1) * Const.ScoreBonus[3];
+                    Player.Score += (CurrentCity.Stars + 1) * Const.ScoreBonus[(int)ScoreBonusTypes.CityCompleted];
                 }
         }
 
