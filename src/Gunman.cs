@@ -1124,8 +1124,8 @@ namespace XnaGame
             }
 
             // The injured and dead sounds are spaced two apart so both genders fit.
-            int index = (int)Sound.MaleInjured0 + (yell * 2) + gender;
-            GameApp.Instance.AudioManager.Play3DSound((Sound)index, false, this, 
+            int sound = (int)Sound.MaleInjured0 + (yell * 2) + gender;
+            GameApp.Instance.AudioManager.Play3DSound((Sound)sound, false, this, 
                 gunmanData.Pitch);
         }
 
