@@ -1333,41 +1333,41 @@ namespace XnaGame
                 return;
             }
             GunmanData gm = new GunmanData(num, position, angle);
-            int sayIndex = Helper.Random.Next(10);
-            int color = 0;
-            int hat = 0;
-            // Each kind has its own colour range: 0..3, 4..5, 6..7. Only kind 2 gets a hat.
+            int hat = Helper.Random.Next(10);
+            int body = 0;
+            int gun = 0;
+            // Each kind has its own body range: 0..3, 4..5, 6..7. Only kind 2 gets gun 1.
             if (num == 0)
             {
-                color = Helper.Random.Next(4);
+                body = Helper.Random.Next(4);
             }
             else if (num == 1)
             {
-                color = Helper.Random.Next(4, 6);
+                body = Helper.Random.Next(4, 6);
             }
             else
             {
-                color = Helper.Random.Next(6, 8);
-                hat = 1;
+                body = Helper.Random.Next(6, 8);
+                gun = 1;
             }
-            int head = Helper.Random.Next(1, 4);
-            gm.Initialize(Helper.Random.Next(8), color, head, hat, sayIndex);
+            int holsters = Helper.Random.Next(1, 4);
+            gm.Initialize(Helper.Random.Next(8), body, holsters, gun, hat);
 
-            // Strength is 0.95..1.04 and stamina is 0.90..1.19.
-            float strength = 0.95f + Helper.Random.Next(10)/100f;
-            float stamina = 0.90f + Helper.Random.Next(30)/100f;
-            float magic = (float)Helper.Random.NextDouble() * 0.4f - 0.2f;
-            gm.SetConstitution(strength, stamina, magic);
+            // Height is 0.95..1.04 and bulk is 0.90..1.19.
+            float height = 0.95f + Helper.Random.Next(10)/100f;
+            float bulk = 0.90f + Helper.Random.Next(30)/100f;
+            float pitch = (float)Helper.Random.NextDouble() * 0.4f - 0.2f;
+            gm.SetConstitution(height, bulk, pitch);
 
-            // Base stats rise by 35, 30 and 30 per kind, so kind 0 damage is 20..29 and kind 2
-            // damage is 90..99. Stamina then adds 0 to 11.6 damage and moves hit chance by +10
+            // Base stats rise by 35, 30 and 30 per kind, so kind 0 endurance is 20..29 and kind 2
+            // endurance is 90..99. Bulk then adds 0 to 11.6 endurance and moves agility by +10
             // down to -19.
-            float baseDamage = 20 + 35 * num + Helper.Random.Next(10);
-            float hitProb = 25 + 30 * num + Helper.Random.Next(10);
-            float baseDefence = 40 + 30 * num + Helper.Random.Next(10);
-            baseDamage += (stamina - 0.9f) * 40f;
-            hitProb += (1 - stamina) * 100f;
-            gm.SetAbilities(baseDamage, hitProb, baseDefence);
+            float endurance = 20 + 35 * num + Helper.Random.Next(10);
+            float agility = 25 + 30 * num + Helper.Random.Next(10);
+            float accuracy = 40 + 30 * num + Helper.Random.Next(10);
+            endurance += (bulk - 0.9f) * 40f;
+            agility += (1 - bulk) * 100f;
+            gm.SetAbilities(endurance, agility, accuracy);
             ObjOutlaw[Outlaws++] = gm;
         }
 
