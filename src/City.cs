@@ -1333,7 +1333,7 @@ namespace XnaGame
                 return;
             }
             GunmanData gm = new GunmanData(num, position, angle);
-            int hat = Helper.Random.Next(10);
+            int hat = Helper.Random.Next(Const.HatsCount);
             int body = 0;
             int gun = 0;
             // Each kind has its own body range: 0..3, 4..5, 6..7. Only kind 2 gets gun 1.
@@ -1351,7 +1351,7 @@ namespace XnaGame
                 gun = 1;
             }
             int holsters = Helper.Random.Next(1, 4);
-            gm.Initialize(Helper.Random.Next(8), body, holsters, gun, hat);
+            gm.Initialize(Helper.Random.Next(Const.OutlawPartCount), body, holsters, gun, hat);
 
             // Height is 0.95..1.04 and bulk is 0.90..1.19.
             float height = 0.95f + Helper.Random.Next(10)/100f;
