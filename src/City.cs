@@ -369,16 +369,16 @@ namespace XnaGame
             Vector2 emptyLoc = new Vector2(
                 position.X + Helper.Random.Next(200) - 100, 
                 position.Z + Helper.Random.Next(200) - 100);
-            float fix = 80;
+            float step = 80;
             if (Helper.Random.Next(2) == 0)
             {
-                fix = -80;
+                step = -80;
             }
             // The step (80) is larger than the clearance radius (50), so each step moves past the
             // outlaw that blocked the previous spot.
             while (!IsEmptySpace(emptyLoc, 50))
             {
-                emptyLoc.X += fix;
+                emptyLoc.X += step;
             }
             return new Vector3(emptyLoc.X, 80f, emptyLoc.Y);
         }
@@ -577,9 +577,9 @@ namespace XnaGame
                     continue;
                 }
                 int type = building / 100;
-                int num3 = building - type * 100;
+                int buildingNum = building - type * 100;
                 // Type 0 stands alone and takes column 0, as SelectBuilding budgeted it.
-                width2 = Const.BuildingWidth[num3, type > 0 ? 1 : 0];
+                width2 = Const.BuildingWidth[buildingNum, type > 0 ? 1 : 0];
                 start += width2/2;
                 if (isOrientX)
                 {
@@ -600,20 +600,20 @@ namespace XnaGame
         private void CreateLineOfBuildings(ref int[,] grid, int x, int y)
         {
             // test all 4 side and return the first that is road
-            int offset = GetBuildingOrientation(ref grid, x, y);
+            int orientation = GetBuildingOrientation(ref grid, x, y);
             int lots = 1;
             grid[x, y] = GridState.BUILDING_LOCATION;    // mark grid as visited
 
             // A road above or below makes the run go along the row. Otherwise it goes down the
             // column. The run stops at a cell already used, with no road next to it, or whose
             // first road lies on a different side.
-            if (offset == 0 || offset == 2)
+            if (orientation == 0 || orientation == 2)
             {
                 for (int i = x + 1; i <= X1; i++)
                 {                    
                     if (grid[i,y] != GridState.TO_BE_FILLED || 
                         GetNumberOfStreets(i, y) == 0 || 
-                        GetBuildingOrientation(ref grid, i, y) != offset)
+                        GetBuildingOrientation(ref grid, i, y) != orientation)
                     {
                         break;
                     }
@@ -627,7 +627,7 @@ namespace XnaGame
                 {
                     if (grid[x, j] != GridState.TO_BE_FILLED || 
                         GetNumberOfStreets(x, j) == 0 || 
-                        GetBuildingOrientation(ref grid, x, j) != offset)
+                        GetBuildingOrientation(ref grid, x, j) != orientation)
                     {
                         break;
                     }
@@ -635,7 +635,7 @@ namespace XnaGame
                     lots++;
                 }
             }
-            CreateBuildings(x, y, lots, offset);
+            CreateBuildings(x, y, lots, orientation);
         }
 
         /// <summary>
@@ -734,8 +734,8 @@ namespace XnaGame
             {
                 x = 0;
                 y = 0;
-                int rand4 = Helper.Random.Next(4);
-                switch (rand4)
+                int side = Helper.Random.Next(4);
+                switch (side)
                 {
                     case 0:
                         x = Helper.Random.Next(X0 - offset - width, X1 + offset + width + 1);
@@ -991,40 +991,40 @@ namespace XnaGame
         /// </summary>
         private void CreateOutlaws()
         {
-            int outLaw0 = 0;
-            int outLaw1 = 0;
-            int Outlaw2 = 0;
+            int outlaws0 = 0;
+            int outlaws1 = 0;
+            int outlaws2 = 0;
 
-            int selection = GameApp.Instance.GData.Difficulty;
+            int difficulty = GameApp.Instance.GData.Difficulty;
             #region Easy
-            if (selection == 0)
+            if (difficulty == 0)
             {
                 switch (Stars)
                 {
                     case 0:
-                        outLaw0 = Helper.Random.Next(4, 7);
-                        outLaw1 = 0;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(4, 7);
+                        outlaws1 = 0;
+                        outlaws2 = 0;
                         break;
                     case 1:
-                        outLaw0 = Helper.Random.Next(7, 9);
-                        outLaw1 = 0;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(7, 9);
+                        outlaws1 = 0;
+                        outlaws2 = 0;
                         break;
                     case 2:
-                        outLaw0 = Helper.Random.Next(8, 10);
-                        outLaw1 = 1;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(8, 10);
+                        outlaws1 = 1;
+                        outlaws2 = 0;
                         break;
                     case 3:
-                        outLaw0 = Helper.Random.Next(9, 11);
-                        outLaw1 = 1;
-                        Outlaw2 = 1;
+                        outlaws0 = Helper.Random.Next(9, 11);
+                        outlaws1 = 1;
+                        outlaws2 = 1;
                         break;
                     case 4:
-                        outLaw0 = 10;
-                        outLaw1 = 2;
-                        Outlaw2 = 1;
+                        outlaws0 = 10;
+                        outlaws1 = 2;
+                        outlaws2 = 1;
                         break;
                     default:
                         break;
@@ -1032,34 +1032,34 @@ namespace XnaGame
             }
             #endregion
             #region Medium
-            else if (selection == 1)
+            else if (difficulty == 1)
             {
                 switch (Stars)
                 {
                     case 0:
-                        outLaw0 = Helper.Random.Next(4, 8);
-                        outLaw1 = 0;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(4, 8);
+                        outlaws1 = 0;
+                        outlaws2 = 0;
                         break;
                     case 1:
-                        outLaw0 = Helper.Random.Next(7, 9);
-                        outLaw1 = 1;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(7, 9);
+                        outlaws1 = 1;
+                        outlaws2 = 0;
                         break;
                     case 2:
-                        outLaw0 = Helper.Random.Next(10, 12);
-                        outLaw1 = 1;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(10, 12);
+                        outlaws1 = 1;
+                        outlaws2 = 0;
                         break;
                     case 3:
-                        outLaw0 = Helper.Random.Next(10, 12);
-                        outLaw1 = 1;
-                        Outlaw2 = 1;
+                        outlaws0 = Helper.Random.Next(10, 12);
+                        outlaws1 = 1;
+                        outlaws2 = 1;
                         break;
                     case 4:
-                        outLaw0 = 10;
-                        outLaw1 = 3;
-                        Outlaw2 = 1;
+                        outlaws0 = 10;
+                        outlaws1 = 3;
+                        outlaws2 = 1;
                         break;
                     default:
                         break;
@@ -1072,45 +1072,45 @@ namespace XnaGame
                 switch (Stars)
                 {
                     case 0:
-                        outLaw0 = Helper.Random.Next(5, 9);
-                        outLaw1 = 0;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(5, 9);
+                        outlaws1 = 0;
+                        outlaws2 = 0;
                         break;
                     case 1:
-                        outLaw0 = Helper.Random.Next(8, 10);
-                        outLaw1 = 1;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(8, 10);
+                        outlaws1 = 1;
+                        outlaws2 = 0;
                         break;
                     case 2:
-                        outLaw0 = Helper.Random.Next(10, 12);
-                        outLaw1 = 2;
-                        Outlaw2 = 0;
+                        outlaws0 = Helper.Random.Next(10, 12);
+                        outlaws1 = 2;
+                        outlaws2 = 0;
                         break;
                     case 3:
-                        outLaw0 = Helper.Random.Next(11, 13);
-                        outLaw1 = 2;
-                        Outlaw2 = 1;
+                        outlaws0 = Helper.Random.Next(11, 13);
+                        outlaws1 = 2;
+                        outlaws2 = 1;
                         break;
                     case 4:
-                        outLaw0 = 10;
-                        outLaw1 = 4;
-                        Outlaw2 = 2;
+                        outlaws0 = 10;
+                        outlaws1 = 4;
+                        outlaws2 = 2;
                         break;
                 }
             }
             #endregion
 
-            for (int i = 0; i < outLaw0; i++)
+            for (int i = 0; i < outlaws0; i++)
             {
                 CreateOutlaw(0);
             }
 
-            for (int i = 0; i < outLaw1; i++)
+            for (int i = 0; i < outlaws1; i++)
             {
                 CreateOutlaw(1);
             }
 
-            for (int i = 0; i < Outlaw2; i++)
+            for (int i = 0; i < outlaws2; i++)
             {
                 CreateOutlaw(2);
             }
@@ -1153,11 +1153,11 @@ namespace XnaGame
                 }
             }
 
-            const int down = 2;
-            X0 -= down;
-            X1 += down;
-            Y0 -= down;
-            Y1 += down;
+            const int margin = 2;
+            X0 -= margin;
+            X1 += margin;
+            Y0 -= margin;
+            Y1 += margin;
         }
 
         /// <summary>
@@ -1190,7 +1190,7 @@ namespace XnaGame
         /// </summary>
         private int GetBuildingOrientation(ref int[,] grid, int x, int y)
         {
-            int offset = -1;
+            int orientation = -1;
             
             for (int i = 0; i < 4; i++)
             {
@@ -1203,11 +1203,11 @@ namespace XnaGame
                 }
                 if (grid[new_x, new_y] == GridState.EMPTY_ROAD)
                 {
-                    offset = i;
+                    orientation = i;
                     break;
                 }
             }
-            return offset;
+            return orientation;
         }
         #endregion
 
