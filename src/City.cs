@@ -63,7 +63,7 @@ namespace XnaGame
         /// </summary>
         public City()
         {
-            int size = 22;
+            int size = Const.WHGrid;
             Grid = new int[size, size];
         }
 
@@ -77,7 +77,7 @@ namespace XnaGame
             Position = data.Position;
             Stars = (int)data.Stars;
 
-            int size = 22;
+            int size = Const.WHGrid;
             Grid = new int[size, size];
             for (int y = 0; y < size; y++)
             {
@@ -102,7 +102,7 @@ namespace XnaGame
             Y0 = reader.ReadInt32();
             Y1 = reader.ReadInt32();
             // 2D city grid.
-            int size = 22;
+            int size = Const.WHGrid;
             for (int y = 0; y < size; y++)
             {
                 for (int x = 0; x < size; x++)
@@ -175,7 +175,7 @@ namespace XnaGame
             writer.Write(Y0);
             writer.Write(Y1);
             // 2D city grid.
-            int size = 22;
+            int size = Const.WHGrid;
             for (int y = 0; y < size; y++)
             {
                 for (int x = 0; x < size; x++)
@@ -646,7 +646,7 @@ namespace XnaGame
         private void CreateStreet(ref int[,] grid, int startX, int startY,
             Orientation orientation, bool end)
         {
-            int size = 22;
+            int size = Const.WHGrid;
 
             if (startX == -1)
             {
@@ -836,7 +836,7 @@ namespace XnaGame
         /// </summary>
         private void Terraforming()
         {
-            int size = 22;
+            int size = Const.WHGrid;
             // Side streets are only added from 2 stars up (count = Stars / 2).
             int count = Stars / 2;
             Helper.ResetRandomBag(15);
@@ -1122,7 +1122,7 @@ namespace XnaGame
         /// </summary>
         private void SetXYMinMax()
         {
-            int size = 22;
+            int size = Const.WHGrid;
             X0 = size - 1;
             X1 = 0;
             Y0 = size - 1;
@@ -1171,7 +1171,7 @@ namespace XnaGame
             {
                 int new_x = x + Helper.XYoff[i, 0];
                 int new_y = y + Helper.XYoff[i, 1];
-                const int size = 22;
+                const int size = Const.WHGrid;
                 if (new_x < 0 || new_y < 0 || new_x >= size || new_y >= size)
                 {
                     continue;
@@ -1196,7 +1196,7 @@ namespace XnaGame
             {
                 int new_x = x + Helper.XYoff[i, 0];
                 int new_y = y + Helper.XYoff[i, 1];
-                const int size = 22;
+                const int size = Const.WHGrid;
                 if (new_x < 0 || new_y < 0 || new_x >= size || new_y >= size)
                 {
                     continue;
@@ -1214,7 +1214,7 @@ namespace XnaGame
         #region Used by Rendering
         private bool IsStreet(int x, int y, int orientation)
         {
-            int size = 22;
+            int size = Const.WHGrid;
             int new_x = x + Helper.XYoff[orientation, 0];
             int new_y = y + Helper.XYoff[orientation, 1];
             if (new_x < 0 || new_y < 0 || new_x >= size || new_y >= size)
