@@ -75,7 +75,7 @@ namespace XnaGame
         {
             Name = data.Name;
             Position = data.Position;
-            Stars = (int)data.Stars;
+            Stars = data.Stars;
 
             int size = Const.WHGrid;
             Grid = new int[size, size];
@@ -457,19 +457,19 @@ namespace XnaGame
                         if (orientation < 2)
                         {
                             width2 = SelectBuilding(3, width);
-                            width -= Const.BuildingWidth[width2, 1];;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(300 + width2);
                             width2 = SelectBuilding(1, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(100 + width2);
                         }
                         else
                         {
                             width2 = SelectBuilding(1, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(100 + width2);
                             width2 = SelectBuilding(3, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(300 + width2);
                         }
                         break;
@@ -477,25 +477,25 @@ namespace XnaGame
                         if (orientation < 2)
                         {
                             width2 = SelectBuilding(3, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(300 + width2);
                             width2 = SelectBuilding(2, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(200 + width2);
                             width2 = SelectBuilding(1, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(100 + width2);
                         }
                         else
                         {
                             width2 = SelectBuilding(1, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(100 + width2);
                             width2 = SelectBuilding(2, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(200 + width2);
                             width2 = SelectBuilding(3, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(300 + width2);
                         }
                         break;
@@ -503,31 +503,31 @@ namespace XnaGame
                         if (orientation < 2)
                         {
                             width2 = SelectBuilding(3, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(300 + width2);
                             width2 = SelectBuilding(2, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(200 + width2);
                             width2 = SelectBuilding(2, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(200 + width2);
                             width2 = SelectBuilding(1, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(100 + width2);
                         }
                         else
                         {
                             width2 = SelectBuilding(1, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(100 + width2);
                             width2 = SelectBuilding(2, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(200 + width2);
                             width2 = SelectBuilding(2, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(200 + width2);
                             width2 = SelectBuilding(3, width);
-                            width -= Const.BuildingWidth[width2, 1]; ;
+                            width -= Const.BuildingWidth[width2, 1];
                             buildings.Add(300 + width2);
                         }
                         break;
