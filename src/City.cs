@@ -423,7 +423,7 @@ namespace XnaGame
             bool isOrientX = false;
             // For example, 2 lots give width 2000. Then max = 2000/600 = 3, so 1 to 3 buildings
             // are picked in this round.
-            int width = lots * 1000;
+            int width = lots * Const.WHFrame;
             int width2;
             List<int> buildings = new List<int>();
 
