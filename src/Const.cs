@@ -106,9 +106,9 @@ namespace XnaGame
         /// </summary>
         public static int GetBuildingCode(int num)
         {
-            int code1 = num / 15;
-            int code2 = num - code1 * 15;
-            return (code1 * TotalNumberOfCities) + code2;
+            int group = num / 15;
+            int remainder = num - group * 15;
+            return (group * TotalNumberOfCities) + remainder;
         }
 
         /// <summary>
@@ -117,9 +117,9 @@ namespace XnaGame
         /// </summary>
         public static int GetBuildingNum(int code)
         {
-            int code2 = code / TotalNumberOfCities;
-            int code1 = code - (code2 * TotalNumberOfCities);
-            return code2 * 15 + code1;
+            int group = code / TotalNumberOfCities;
+            int remainder = code - (group * TotalNumberOfCities);
+            return group * 15 + remainder;
         }
     }
 }
