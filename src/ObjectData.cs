@@ -20,7 +20,7 @@ namespace XnaGame {
         public virtual void SaveData (XBinaryWriter writer) {
             writer.Write (Type);
             writer.Write (Position);
-            writer.Write ((float)Angle);
+            writer.Write (Angle);
         }
     }
 
@@ -134,12 +134,12 @@ namespace XnaGame {
             writer.Write (Holsters);
             writer.Write (Gun);
             writer.Write (Hat);
-            writer.Write ((float)Height);
-            writer.Write ((float)Bulk);
-            writer.Write ((float)Pitch);
-            writer.Write ((float)Endurance);
-            writer.Write ((float)Agility);
-            writer.Write ((float)Accuracy);
+            writer.Write (Height);
+            writer.Write (Bulk);
+            writer.Write (Pitch);
+            writer.Write (Endurance);
+            writer.Write (Agility);
+            writer.Write (Accuracy);
         }
 
         public override void SaveData (XBinaryWriter writer) {

@@ -22,7 +22,7 @@ namespace XnaGame
             position = pos;
 
             // 360 / 6 gives 60 degrees between stars.
-            float sec = 360f / (float)N;
+            float sec = 360f / N;
             float angle = 0.0f;
             for (int i = 0; i < N; i++)
             {

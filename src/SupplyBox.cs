@@ -62,7 +62,7 @@ namespace XnaGame
         // Halving then clamping gives 1 to 3 kits: inside 2..6 halves to 1..3, outside 0..5 halves
         // to 0..2 and a 0 is raised to 1.
         amount /= 2;
-        amount = (int)MathHelper.Clamp(amount, 1, 3);
+        amount = MathHelper.Clamp(amount, 1, 3);
       }
 
       Create(type, position, amount);
