@@ -236,13 +236,13 @@ namespace XnaGame {
             Building = num;
             HorseTTRight = 0;
             HorseTTLeft = 0;
-            // n1 is num modulo 100, e.g. 1204 gives 4.
-            int n1 = num / 100;
-            n1 *= 100;
-            n1 = num - n1;
+            // type is num modulo 100, e.g. 1204 gives 4.
+            int type = num / 100;
+            type *= 100;
+            type = num - type;
             // For eligible numbers, two in three buildings get a tie on one side, with a value of
             // 1 or 2.
-            if (n1 != 4 && n1 != 5 && n1 <= 10 && Helper.Random.Next (3) > 0) {
+            if (type != 4 && type != 5 && type <= 10 && Helper.Random.Next (3) > 0) {
                 if (Helper.Random.Next (2) > 0) {
                     HorseTTRight = Helper.Random.Next (2) + 1;
                 }
