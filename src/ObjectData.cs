@@ -40,11 +40,11 @@ namespace XnaGame {
         public float Agility;
         public float Accuracy;
 
-        public GunmanData (Vector3 position, float angle) : base (0, position, angle) {
+        public GunmanData (Vector3 position, float angle) : base ((int)XObjectDataType.Gunman, position, angle) {
 
         }
 
-        public GunmanData (int ai, Vector3 position, float angle) : base (0, position, angle) {
+        public GunmanData (int ai, Vector3 position, float angle) : base ((int)XObjectDataType.Gunman, position, angle) {
             AI = ai;
         }
 
@@ -229,10 +229,10 @@ namespace XnaGame {
         public Vector3 ColorInt;
         public Vector3 ColorExt;
 
-        public BuildingData (Vector3 position, float angle) : base (1, position, angle) {
+        public BuildingData (Vector3 position, float angle) : base ((int)XObjectDataType.Building, position, angle) {
         }
 
-        public BuildingData (int num, Vector3 position, float angle) : base (1, position, angle) {
+        public BuildingData (int num, Vector3 position, float angle) : base ((int)XObjectDataType.Building, position, angle) {
             Building = num;
             HorseTTRight = 0;
             HorseTTLeft = 0;
@@ -289,10 +289,10 @@ namespace XnaGame {
         public int Stuff;
         public int ModelXX;
 
-        public StuffData(Vector3 position, float angle) : base (2, position, angle) {
+        public StuffData(Vector3 position, float angle) : base ((int)XObjectDataType.Stuff, position, angle) {
         }
 
-        public StuffData (int num, Vector3 position, float angle) : base (2, position, angle) {
+        public StuffData (int num, Vector3 position, float angle) : base ((int)XObjectDataType.Stuff, position, angle) {
             Stuff = num;
             // Picks one of five variants, from 0 to 4.
             ModelXX = Helper.Random.Next (5);
@@ -312,10 +312,10 @@ namespace XnaGame {
 
     public class SupplyData : XObjectData {
         public int supplyType;
-        public SupplyData (Vector3 position, float angle) : base (3, position, angle) {
+        public SupplyData (Vector3 position, float angle) : base ((int)XObjectDataType.Supply, position, angle) {
         }
 
-        public SupplyData (int num, Vector3 position, float angle) : base (3, position, angle) {
+        public SupplyData (int num, Vector3 position, float angle) : base ((int)XObjectDataType.Supply, position, angle) {
             supplyType = num;
         }
 
