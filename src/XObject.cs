@@ -136,7 +136,7 @@ namespace XnaGame
     {
       float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
       CollisionManager.CData.RecursionDepth = 0;
-      Vector3 someVec = position;
+      Vector3 oldPosition = position;
 
       // Displacement for this frame only; speed times direction is units per second, scaled by the
       // frame time in seconds.
@@ -144,7 +144,7 @@ namespace XnaGame
       position = CollisionManager.CollideAndSlide(this, position, vel, objects3D);
       // Actual velocity after sliding, found from how far the position really moved; the guard
       // leaves the raw displacement on a zero-length frame instead of dividing by zero.
-      newVelocity = position - someVec;
+      newVelocity = position - oldPosition;
       if (dt > 0f)
       {
         newVelocity = newVelocity / dt;
