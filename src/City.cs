@@ -238,11 +238,11 @@ namespace XnaGame
             // if any other mobile object sits in that range.
             for (int i = 4; i < objects3D.MobileCount; i++)
             {
-                GunmanAI gminfo = (GunmanAI)objects3D.Item[i];
-                if (gminfo.Health > 0)
+                GunmanAI gunman = (GunmanAI)objects3D.Item[i];
+                if (gunman.Health > 0)
                 {
-                    GunmanData gm = gminfo.gunmanData;
-                    Vector3 pos = gminfo.Position;
+                    GunmanData gm = gunman.gunmanData;
+                    Vector3 pos = gunman.Position;
                     // Only outlaws within AZ (400) of the start line or past it in Z are moved.
                     // Ones deeper in the town keep their position.
                     if (pos.Z > PlayerStart.Z - AZ)
@@ -287,7 +287,7 @@ namespace XnaGame
                     if (CheckValidPosition(pos, objects3D))
                     {
                         gm.Position = pos;
-                        gm.Angle = MathHelper.ToDegrees(gminfo.Yaw);
+                        gm.Angle = MathHelper.ToDegrees(gunman.Yaw);
                         ObjOutlaw[Outlaws++] = gm;
                     }
                     else
