@@ -118,12 +118,12 @@ namespace XnaGame
       }
 
       // The pulse is added on top of Scale, so the crate never sits perfectly still at full size.
-      float extra = Scale + Helper.Pulsate * 0.1f;
+      float pulsedScale = Scale + Helper.Pulsate * 0.1f;
 
       Angle += time * 20.0f;
       if (Angle > 360.0f) Angle = 0.0f;
 
-      worldMatrix = Matrix.CreateRotationY(MathHelper.ToRadians(Angle)) * Matrix.CreateScale(extra);
+      worldMatrix = Matrix.CreateRotationY(MathHelper.ToRadians(Angle)) * Matrix.CreateScale(pulsedScale);
 
       // While appearing the crate also rises from 50 units below, e.g. Scale 0.5 puts it 25 units
       // down.
