@@ -42,7 +42,7 @@ namespace XnaGame
 
             // Check to make sure there is enough room to fill out array
             if (digits > array.Length)
-                digits = (int)array.Length;
+                digits = array.Length;
 
             // add all of the value with 0's to fill preceeding digits
             int r;

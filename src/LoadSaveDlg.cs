@@ -85,7 +85,7 @@ namespace XnaGame
             ReadSlots();
 
             Vector2 center;
-            int middle = (int)(GameApp.Instance.GraphicsDevice.Viewport.Height / 2);
+            int middle = GameApp.Instance.GraphicsDevice.Viewport.Height / 2;
             center = new Vector2(GameApp.Instance.GraphicsDevice.Viewport.Width / 2, middle);
             // The buttons sit on a line 32 pixels above the bottom edge of the frame, measured to
             // the middle of a text line.

@@ -48,11 +48,11 @@ namespace XnaGame
                     Slot[slot].Player[x] = player;
                 }
             }
-            Slot[slot].Tour = (int)xread.ReadInt32();
-            Slot[slot].Difficulty = (int)xread.ReadInt32();
-            Slot[slot].CitySelected = (int)xread.ReadInt32();
-            Slot[slot].CityCompleted = (int)xread.ReadInt32();
-            Slot[slot].CityCount = (int)xread.ReadInt32();
+            Slot[slot].Tour = xread.ReadInt32();
+            Slot[slot].Difficulty = xread.ReadInt32();
+            Slot[slot].CitySelected = xread.ReadInt32();
+            Slot[slot].CityCompleted = xread.ReadInt32();
+            Slot[slot].CityCount = xread.ReadInt32();
             // Closing the reader also closes the stream passed in.
             xread.Close();
         }

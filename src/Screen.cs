@@ -103,7 +103,7 @@ namespace XnaGame
       {
         transitionDelta = (float)(gameTime.ElapsedGameTime.TotalMilliseconds / time.TotalMilliseconds);
       }
-      transitionPosition += transitionDelta * (float)direction;
+      transitionPosition += transitionDelta * direction;
       if ((direction < 0 && transitionPosition <= 0f) || (direction > 0 && transitionPosition >= 1f))
       {
         transitionPosition = MathHelper.Clamp(transitionPosition, 0f, 1f);
