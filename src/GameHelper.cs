@@ -59,10 +59,10 @@ namespace XnaGame
                             {
                                 //Cone of view
                                 const float cone = 20;
-                                float confRadians = MathHelper.ToRadians(cone);
+                                float coneRadians = MathHelper.ToRadians(cone);
                                 // Shooter is assigned only when the angle between gAI's forward
                                 // vector and the direction to the emitter exceeds 20 degrees.
-                                if (XMath.VectorsAngle(gAI.WorldMatrix.Forward, (emitter.Position - gAI.Position)) > confRadians)
+                                if (XMath.VectorsAngle(gAI.WorldMatrix.Forward, (emitter.Position - gAI.Position)) > coneRadians)
                                     gAI.Shooter = emitter;
                             }
                         }
@@ -294,10 +294,10 @@ namespace XnaGame
                 case (int)PlayerData.AbilityType.Accuracy:
                     // Accuracy is the hit percentage, with 0 shots treated as 1; 30 hits of 40
                     // shots gives 75.
-                    int hits = city.Stats[index].Shots;
-                    if (hits == 0)
-                        hits = 1;
-                    value = (city.Stats[index].Hits * 100) / hits;
+                    int shots = city.Stats[index].Shots;
+                    if (shots == 0)
+                        shots = 1;
+                    value = (city.Stats[index].Hits * 100) / shots;
                     break;
             }
 
@@ -313,15 +313,15 @@ namespace XnaGame
             PlayerData player = GameApp.Instance.GData.Player[index];
             if (player == null)
                 return false;
-            int increaseHelp = (int)player.GetAbility(ability);
-            if (increaseHelp == 100)
+            int level = (int)player.GetAbility(ability);
+            if (level == 100)
                 return false;
             // Maps the current level to a band from 0 to 9: 47 gives band 4, and 95 gives band 9.
-            increaseHelp /= 10;
-            if (increaseHelp > 9)
-                increaseHelp = 9;
-            int statRequired = Const.AbilityInc[ability, increaseHelp];
-            int maxInc = Const.MaxAbilityInc[increaseHelp];
+            level /= 10;
+            if (level > 9)
+                level = 9;
+            int statRequired = Const.AbilityInc[ability, level];
+            int maxInc = Const.MaxAbilityInc[level];
             int stat = GameHelper.AbilityStat(index, ability);
             //Enough points?
             if (stat < statRequired)
