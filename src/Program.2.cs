@@ -407,9 +407,9 @@ public class GameData
     }
 
     /// <summary>
-    /// Builds the tour from each star group in turn. main is the first index of the current group
-    /// in Cities. The bag is reset to the size of that group, so the drawn number is added to main
-    /// to reach a city of the right rating.
+    /// Builds the tour from each star group in turn. groupStart is the first index of the current
+    /// group in Cities. The bag is reset to the size of that group, so the drawn number is added to
+    /// groupStart to reach a city of the right rating.
     /// </summary>
     public void NewGame(int tour, int difficulty)
     {
@@ -417,19 +417,19 @@ public class GameData
         this.Difficulty = difficulty;
         this.CityList.Clear();
         RandomBag bag = new RandomBag(30);
-        int main = 0;
+        int groupStart = 0;
         for (int star = 0; star < 5; ++star)
         {
             int count = Const.CityStars[tour, star];
             bag.Reset(this.StarCount[star]);
             for (int i = 0; i < count; ++i)
             {
-                int index = bag.GetNumber() + main;
+                int index = bag.GetNumber() + groupStart;
                 CityData data = this.Cities[index];
                 this.CityList.Add(new City(data));
             }
             // Advance past this group so the next star draws from its own range.
-            main += this.StarCount[star];
+            groupStart += this.StarCount[star];
         }
         this.CitySelected = 0;
     }
@@ -762,9 +762,9 @@ public class XSkinnedMaterialContentTypeReader : ContentTypeReader<XSkinnedEffec
 
         // A positive value means a texture reference follows in the stream. Reading it or not must
         // match what the writer emitted.
-        int boolean = input.ReadInt32();
+        int numTex = input.ReadInt32();
 
-        if (boolean > 0)
+        if (numTex > 0)
         {
             skinnedEffect.Texture = input.ReadExternalReference<Texture2D>();
         }

@@ -39,9 +39,9 @@ namespace XnaGame
             Slot[slot].Time = xread.ReadDateTime().ToString();
             for (int x = 0; x < 4; x++)
             {
-                bool check = xread.ReadBoolean();
+                bool notNull = xread.ReadBoolean();
                 Slot[slot].Player[x] = null;
-                if (check)
+                if (notNull)
                 {
                     PlayerData player = new PlayerData(Vector3.Zero, 0f);
                     player.LoadData(xread);
