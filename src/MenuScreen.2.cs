@@ -117,9 +117,9 @@ namespace XnaGame
       else
         selectionFade = Math.Max(selectionFade - time, 0);
 
-      double time2 = gameTime.TotalGameTime.TotalSeconds;
+      double totalTime = gameTime.TotalGameTime.TotalSeconds;
       // Sine shifted by 1 keeps the pulse between 0 and 2.
-      pulsate = (float)Math.Sin(time2 * 8) + 1;
+      pulsate = (float)Math.Sin(totalTime * 8) + 1;
     }
 
     /// <summary>
@@ -157,11 +157,11 @@ namespace XnaGame
         if (backgroundWidth < 300.0f)
           backgroundWidth = 300.0f;
 
-        Vector2 scaleBackground2 = new Vector2(backgroundWidth / background.Width, scale * 0.95f);
-        scaleBackground2.X += pulsate * 0.05f * selectionFade;
+        Vector2 scaleBackground = new Vector2(backgroundWidth / background.Width, scale * 0.95f);
+        scaleBackground.X += pulsate * 0.05f * selectionFade;
 
         spriteBatch.Draw(background, position, rect, colorBackground, rotation,
-          originBackground, scaleBackground2, SpriteEffects.None, 0.0f);
+          originBackground, scaleBackground, SpriteEffects.None, 0.0f);
       }
 
       Vector2 originText = new Vector2(font.MeasureString(text).X / 2.0f, font.LineSpacing / 2);

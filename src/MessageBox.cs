@@ -132,16 +132,16 @@ namespace XnaGame
         private void CalculateBackgroundRectangle()
         {
             // Extra height makes room for the button row: one line of text plus two gaps.
-            Vector2 pos = MeasureStrings() + new Vector2(0, (interline * 2) + font.LineSpacing);
+            Vector2 size = MeasureStrings() + new Vector2(0, (interline * 2) + font.LineSpacing);
 
             GraphicsDevice graphics = AppInstance.GraphicsDevice;
 
             // Box is centred on the viewport with hPad/vPad margins; for text 200x60 the box is
             // 328 wide and 64 + 60 + 16 + LineSpacing tall.
             backgroundRectangle = 
-                new Rectangle((int)((graphics.Viewport.Width - pos.X) / 2 - hPad), 
-                    (int)((graphics.Viewport.Height - pos.Y) / 2 - vPad), 
-                    (int)(pos.X + hPad * 2), (int)(pos.Y + vPad * 2));
+                new Rectangle((int)((graphics.Viewport.Width - size.X) / 2 - hPad), 
+                    (int)((graphics.Viewport.Height - size.Y) / 2 - vPad), 
+                    (int)(size.X + hPad * 2), (int)(size.Y + vPad * 2));
         }
 
         public override void HandleInput(GameTime gameTime, InputManager input)

@@ -182,8 +182,8 @@ namespace XnaGame
             {
                 // The building file number comes from Const.GetBuildingCode, not from the slot
                 // index, and is padded to three digits, so 7 becomes "Building007".
-                int name = Const.GetBuildingCode(part);
-                Building[part] = LocalContent[2].Load<Model>("Models/Building" + name.ToString("000"));
+                int code = Const.GetBuildingCode(part);
+                Building[part] = LocalContent[2].Load<Model>("Models/Building" + code.ToString("000"));
             }
             else if (part == 60)
                 Stuff[0] = LocalContent[2].Load<Model>("Models/Stuff00");
