@@ -38,8 +38,8 @@ namespace XnaGame
       AddMenuEntry(Strings.ChooseGunmanGuns, MathHelper.ToRadians(1.0f), HolsterSelected);
       AddMenuEntry(Strings.InfoContinue, MathHelper.ToRadians(-1.0f), OnCancel);
 
-      AddMenuInfo(Strings.InfoContinue, 1);
-      AddMenuInfo(Strings.InfoSelect, 0);
+      AddMenuInfo(Strings.InfoContinue, MenuInfo.Cancel);
+      AddMenuInfo(Strings.InfoSelect, MenuInfo.Ok);
 
       this.player = player;
       GameInProgress = gameInProgress;

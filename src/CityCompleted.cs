@@ -39,7 +39,7 @@ namespace XnaGame
             // Must run before the loop below uses the active players and before LoadContent
             // positions the menu within the rectangle.
             CalculateBackgroundRectangle();
-            menuInfo.Add(new MenuInfo(Strings.InfoContinue, 0, Vector2.Zero));
+            menuInfo.Add(new MenuInfo(Strings.InfoContinue, MenuInfo.Ok, Vector2.Zero));
 
             City city = GameApp.Instance.GData.CityList[GameApp.Instance.GData.CitySelected];
             for (int i = 0; i < 4; i++)

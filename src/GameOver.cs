@@ -31,7 +31,7 @@ namespace XnaGame
             CalculateBackgroundRectangle();
 
             menuInfo.Add(new MenuInfo(Strings.InfoContinue,
-                                      0,
+                                      MenuInfo.Ok,
                                       Vector2.Zero));
         }
 

@@ -43,8 +43,8 @@ namespace XnaGame
             AddMenuEntry(Strings.InfoBack,
                  MathHelper.ToRadians(-1), OnCancel);
 
-            AddMenuInfo(Strings.InfoBack, 1);
-            AddMenuInfo(Strings.InfoSelect, 0);
+            AddMenuInfo(Strings.InfoBack, MenuInfo.Cancel);
+            AddMenuInfo(Strings.InfoSelect, MenuInfo.Ok);
         }
 
         #endregion

@@ -30,8 +30,8 @@ namespace XnaGame
 			AddMenuEntry(goptions.InvertYAxisString(), InvertYAxisSelected);
 
 			// Info
-			menuInfo.Add(new MenuInfo(Strings.InfoSelect, 0, Vector2.Zero));
-			menuInfo.Add(new MenuInfo(Strings.InfoBack, 1, Vector2.Zero));
+			menuInfo.Add(new MenuInfo(Strings.InfoSelect, MenuInfo.Ok, Vector2.Zero));
+			menuInfo.Add(new MenuInfo(Strings.InfoBack, MenuInfo.Cancel, Vector2.Zero));
 
 			// Info entries are centred around half the viewport width.
 			MenuInfo.CenterPositions(menuInfo, GameApp.Instance.GraphicsDevice.Viewport.Width / 2, 0);

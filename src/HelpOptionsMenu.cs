@@ -33,8 +33,8 @@ namespace XnaGame
 			// options.
 			AddMenuEntry(Strings.InfoBack, MathHelper.ToRadians(-1.0f), OnCancel);
 
-			AddMenuInfo(Strings.InfoBack, 1);
-			AddMenuInfo(Strings.InfoSelect, 0);
+			AddMenuInfo(Strings.InfoBack, MenuInfo.Cancel);
+			AddMenuInfo(Strings.InfoSelect, MenuInfo.Ok);
 		}
 
 		void HelpSelected(object sender, PlayerIndexEventArgs e)

@@ -44,8 +44,8 @@ namespace XnaGame
         public MapEditor()
         {
             AddMenuInfo(Strings.InfoSave, 3);
-            AddMenuInfo(Strings.InfoMainMenu, 1);
-            AddMenuInfo(Strings.InfoSelect, 0);
+            AddMenuInfo(Strings.InfoMainMenu, MenuInfo.Cancel);
+            AddMenuInfo(Strings.InfoSelect, MenuInfo.Ok);
         }
 
         public void AddMenuInfo(string text, int image)

@@ -55,10 +55,10 @@ namespace XnaGame
 			SelectedEntry = 3;
 
 			// Menu Info
-			AddMenuInfo(Strings.InfoBack, 1);
+			AddMenuInfo(Strings.InfoBack, MenuInfo.Cancel);
 			// The info list always holds these two entries; UpdateButtons adds or removes a third
 			// storage hint at index 2.
-			AddMenuInfo(Strings.InfoSelect, 0);
+			AddMenuInfo(Strings.InfoSelect, MenuInfo.Ok);
 			UpdateButtons();
 
 			tourSelected = options.Tour;

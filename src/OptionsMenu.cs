@@ -13,8 +13,8 @@ namespace XnaGame {
             // Back uses the same handler as cancel, so options are saved either way.
             AddMenuEntry (Strings.InfoBack, OnCancel);
             
-            menuInfo.Add (new MenuInfo (Strings.InfoSelect, 0, Vector2.Zero));
-            menuInfo.Add (new MenuInfo (Strings.InfoBack, 1, Vector2.Zero));
+            menuInfo.Add (new MenuInfo (Strings.InfoSelect, MenuInfo.Ok, Vector2.Zero));
+            menuInfo.Add (new MenuInfo (Strings.InfoBack, MenuInfo.Cancel, Vector2.Zero));
             MenuInfo.CenterPositions (menuInfo, GameApp.Instance.GraphicsDevice.Viewport.Width / 2, 0);
         }
 

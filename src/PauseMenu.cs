@@ -28,8 +28,8 @@ namespace XnaGame {
             else
                 AddMenuEntry (Strings.PauseMenuAbandon, AbandonSelected);
 
-            menuInfo.Add (new MenuInfo (Strings.InfoSelect, 0, Vector2.Zero));
-            menuInfo.Add (new MenuInfo (Strings.PauseMenuResume, 1, Vector2.Zero));
+            menuInfo.Add (new MenuInfo (Strings.InfoSelect, MenuInfo.Ok, Vector2.Zero));
+            menuInfo.Add (new MenuInfo (Strings.PauseMenuResume, MenuInfo.Cancel, Vector2.Zero));
             MenuInfo.CenterPositions (menuInfo, GameApp.Instance.GraphicsDevice.Viewport.Width / 2, 0);
         }
 

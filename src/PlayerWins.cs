@@ -42,7 +42,7 @@ namespace XnaGame
 
             CalculateBackgroundRectangle();
 
-            menuInfo.Add(new MenuInfo(Strings.InfoContinue, 0,
+            menuInfo.Add(new MenuInfo(Strings.InfoContinue, MenuInfo.Ok,
                 Vector2.Zero));
         }
 

@@ -29,7 +29,7 @@ namespace XnaGame
       menuInfo = new List<MenuInfo>(1);
       font = GameApp.Instance.Res.FontInfo;
 
-      menuInfo.Add(new MenuInfo(Strings.MessageBoxClose, 1, Vector2.Zero));
+      menuInfo.Add(new MenuInfo(Strings.MessageBoxClose, MenuInfo.Cancel, Vector2.Zero));
     }
     public override void LoadContent()
     {

@@ -351,8 +351,8 @@ namespace XnaGame
             menuInfo.Clear();
             AddMenuInfo(Strings.InfoNavigate, 4);
             if (deviceSelected) AddMenuInfo(Strings.InfoSave, 3);
-            AddMenuInfo(Strings.InfoMainMenu, 1);
-            AddMenuInfo(Strings.InfoSelect, 0);
+            AddMenuInfo(Strings.InfoMainMenu, MenuInfo.Cancel);
+            AddMenuInfo(Strings.InfoSelect, MenuInfo.Ok);
         }
 
         public override void Update(GameTime gameTime, bool focused, bool coveredByOtherScreen)
