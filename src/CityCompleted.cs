@@ -256,7 +256,7 @@ namespace XnaGame
             {
                 mirror = SpriteEffects.FlipHorizontally;
             }
-            spriteBatch.Draw((Texture2D)GameApp.Instance.Res.PlayerPic, new Rectangle((int)position.X, (int)position.Y + 20, 80, 80), source, color, 0, Vector2.Zero, mirror, 0);
+            spriteBatch.Draw(GameApp.Instance.Res.PlayerPic, new Rectangle((int)position.X, (int)position.Y + 20, 80, 80), source, color, 0, Vector2.Zero, mirror, 0);
 
             //Draw Standard
             int shots = city.Stats[index].Shots;

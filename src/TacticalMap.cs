@@ -307,7 +307,7 @@ namespace XnaGame
                 }
             }
 
-            if (input.IsButtonPressed(Buttons.Y, (PlayerIndex?)ControllingPlayer, out playerIndex))
+            if (input.IsButtonPressed(Buttons.Y, ControllingPlayer, out playerIndex))
                 if (menuInfo.Count == 4)
                 {
                     PlaySound(Sound.Select);
