@@ -359,7 +359,6 @@ namespace XnaGame
       player.Draw(ref camera.FrustumMatrix, 2, TransitionAlpha);
 
 			SpriteBatch sprite_batch = ScreenManager.SpriteBatch;
-      SpriteFont font = ScreenManager.Font;
 
       sprite_batch.Begin();
 

@@ -159,7 +159,6 @@ namespace XnaGame
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            GraphicsDevice graphicsDevice = ScreenManager.GraphicsDevice;
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 0.5f);

@@ -21,8 +21,6 @@ namespace XnaGame
 		{
 			Font = GameApp.Instance.Res.FontMenu;
 
-			GameOptions goptions = GameApp.Instance.GData.Options;
-
 			// The angle given with each entry is a small tilt in radians, alternating in sign
 			// between neighbouring entries.
 			AddMenuEntry(Strings.HelpMenuTitle, MathHelper.ToRadians(-1.0f), HelpSelected);

@@ -498,9 +498,7 @@ namespace XnaGame
                 GameHelper.MakePlayerPic(AppInstance.Res.Player);
             }
 
-            GraphicsDevice graphics = ScreenManager.GraphicsDevice;
             SpriteBatch batch = ScreenManager.SpriteBatch;
-            SpriteFont font = GameApp.Instance.Res.FontHand;
 
             Vector2 origin = new Vector2(cityImage.Width / 2, cityImage.Height / 2);
 

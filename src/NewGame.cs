@@ -526,7 +526,6 @@ namespace XnaGame
 			}
 
 			SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-			SpriteFont font = ScreenManager.Font;
 			spriteBatch.Begin();
 
 			DrawTours(gameTime);

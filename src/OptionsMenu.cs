@@ -5,7 +5,6 @@ namespace XnaGame {
     class OptionsMenu : PauseMenuScreen {
         public OptionsMenu () : base (Strings.PauseMenuOptions) {
             Font = GameApp.Instance.Res.FontMenu;
-            var opts = GameApp.Instance.GData.Options;
 
             AddMenuEntry (Strings.OptionsMenuControls, ControlsSelected);
             AddMenuEntry (Strings.OptionsMenuGameplay, GameplaySelected);

@@ -41,7 +41,6 @@ namespace XnaGame {
         }
 
         public override void Draw (GameTime gameTime) {
-            var device = ScreenManager.GraphicsDevice;
             var batch = ScreenManager.SpriteBatch;
 
             Vector2 size = font.MeasureString (title);

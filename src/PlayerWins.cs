@@ -215,7 +215,6 @@ namespace XnaGame
         public override void Draw(GameTime gameTime)
         {
             // Darken down any other screens that were drawn beneath the popup.
-            GraphicsDevice gDevice = ScreenManager.GraphicsDevice;
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 0.5f);

@@ -221,8 +221,7 @@ namespace XnaGame
                 AppInstance.GData.AddPlayer(index);
                 PlayerData currentPlayer = AppInstance.GData.Player[index];
                 currentPlayer.Active = true;
-                GameApp game = GameApp.Instance;
-                Resources res = game.Res;
+                Resources res = GameApp.Instance.Res;
 
                 ChoosePlayer = new GunmanModel(index, res.PlayerModels[currentPlayer.Gender], res.GenderAnimationData[currentPlayer.Gender]);
                 ChoosePlayer.Initialize(currentPlayer, res.Guns, res.Hats);
