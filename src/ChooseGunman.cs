@@ -315,10 +315,10 @@ namespace XnaGame
         
       // Each 10 points draws one full star and the remainder a partial star; e.g. 35 gives 3 stars
       // and half a star.
-      int c = (int)(count / 10.0f);
-      int r = (int)count - (c * 10);
+      int wholeStars = (int)(count / 10.0f);
+      int remainder = (int)count - (wholeStars * 10);
 
-      for (int i = 0; i < c; i++)
+      for (int i = 0; i < wholeStars; i++)
       {
         spriteBatch.Draw(starImage, position + new Vector2(2.0f, 2.0f), null, shadowColor, 0,
           origin, 0.5f, SpriteEffects.None, 0f); // shadow
@@ -329,11 +329,11 @@ namespace XnaGame
         position += new Vector2(32.0f, 0.0f);
       }
 
-      if (r > 0)
+      if (remainder > 0)
       {
         // The partial star is cropped from the left of a 64-pixel-wide image in proportion to the
         // remainder.
-        Rectangle rect = new Rectangle(0, 0, (int)(64.0f * r / 10.0f), 64);
+        Rectangle rect = new Rectangle(0, 0, (int)(64.0f * remainder / 10.0f), 64);
 
         spriteBatch.Draw(starImage, position + new Vector2(2.0f, 2.0f), null, shadowColor, 0,
           origin, 0.5f, SpriteEffects.None, 0f); // shadow
@@ -358,19 +358,19 @@ namespace XnaGame
       // Draw alpha gunman
       player.Draw(ref camera.FrustumMatrix, 2, TransitionAlpha);
 
-			SpriteBatch sprite_batch = ScreenManager.SpriteBatch;
+			SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
-      sprite_batch.Begin();
+      spriteBatch.Begin();
 
       PlayerData data = AppInstance.GData.Player[(int)gamePadIndex];
       if (data != null)
       {
-        DrawAbility(sprite_batch, Strings.AbilityEndurance, data.Endurance, new Vector2(350.0f, 210.0f));
-        DrawAbility(sprite_batch, Strings.AbilityAgility, data.Agility, new Vector2(350.0f, 310.0f));
-        DrawAbility(sprite_batch, Strings.AbilityAccuracy, data.Accuracy, new Vector2(350.0f, 410.0f));
+        DrawAbility(spriteBatch, Strings.AbilityEndurance, data.Endurance, new Vector2(350.0f, 210.0f));
+        DrawAbility(spriteBatch, Strings.AbilityAgility, data.Agility, new Vector2(350.0f, 310.0f));
+        DrawAbility(spriteBatch, Strings.AbilityAccuracy, data.Accuracy, new Vector2(350.0f, 410.0f));
       }
 
-			sprite_batch.End();
+			spriteBatch.End();
     }
   }
 }
