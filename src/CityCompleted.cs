@@ -25,7 +25,7 @@ namespace XnaGame
         private float fadeScale;
         private float decrement;
 
-        private bool[,] IncreaseAbility = new bool[4, 3];
+        private bool[,] abilityIncreased = new bool[4, 3];
         private int[] cityBonus = new int[4];
 
         public CityCompleted()
@@ -55,15 +55,15 @@ namespace XnaGame
                 {
                     if (GameHelper.IncreaseAbility(i, (int)PlayerAbilities.Endurance))
                     {
-                        IncreaseAbility[i, (int)PlayerAbilities.Endurance] = true;
+                        abilityIncreased[i, (int)PlayerAbilities.Endurance] = true;
                     }
                     if (GameHelper.IncreaseAbility(i, (int)PlayerAbilities.Agility))
                     {
-                        IncreaseAbility[i, (int)PlayerAbilities.Agility] = true;
+                        abilityIncreased[i, (int)PlayerAbilities.Agility] = true;
                     }
                     if (GameHelper.IncreaseAbility(i, (int)PlayerAbilities.Accuracy))
                     {
-                        IncreaseAbility[i, (int)PlayerAbilities.Accuracy] = true;
+                        abilityIncreased[i, (int)PlayerAbilities.Accuracy] = true;
                     }
 
                     // Bonus grows with the city's stars, e.g. 2 stars and a base of 100 gives
@@ -80,8 +80,8 @@ namespace XnaGame
             background = GameApp.Instance.Res.DlgBox;
             starImage = GameApp.Instance.Res.StarPic;
 
-            float xx = backgroundRectangle.X + backgroundRectangle.Width / 2;
-            MenuInfo.CenterPositions(menuInfo, xx, backgroundRectangle.Y + backgroundRectangle.Height - 32 - (GameApp.Instance.Res.FontInfo.LineSpacing / 2));
+            float centerX = backgroundRectangle.X + backgroundRectangle.Width / 2;
+            MenuInfo.CenterPositions(menuInfo, centerX, backgroundRectangle.Y + backgroundRectangle.Height - 32 - (GameApp.Instance.Res.FontInfo.LineSpacing / 2));
         }
 
         private void CalculateBackgroundRectangle()
@@ -135,14 +135,14 @@ namespace XnaGame
             {
                 return;
             }
-            float divide = 500;
+            float countSpeed = 500;
             if (playerCount > 1)
             {
-                divide = 1000;
+                countSpeed = 1000;
             }
             // Counting speed in points per second of accumulated decrement: 500 alone, 1000 with
             // several players, so more bonuses still finish in reasonable time.
-            decrement += (float)gameTime.ElapsedGameTime.TotalSeconds * divide;
+            decrement += (float)gameTime.ElapsedGameTime.TotalSeconds * countSpeed;
 
             // ControllingPlayer must be set before Update runs, otherwise .Value throws.
             int index = (int)ControllingPlayer.Value;
@@ -194,14 +194,14 @@ namespace XnaGame
 
             // count is split into whole stars (tens) and a partial star (units), e.g. 37 gives 3
             // full stars and a 7/10 star.
-            int num1 = (int)(count / 10);
-            int num2 = (int)count - (num1 * 10);
+            int wholeStars = (int)(count / 10);
+            int remainder = (int)count - (wholeStars * 10);
             float scale = 0.25f;
-            for (int i = 0; i < num1; i++)
+            for (int i = 0; i < wholeStars; i++)
             {
                 // When the ability rose and ends on a whole star, the last full star pulses
                 // instead of a partial one.
-                if (increased && num2 == 0 && i == (num1 - 1))
+                if (increased && remainder == 0 && i == (wholeStars - 1))
                 {
                     scale = 0.25f + fadeScale;
                 }
@@ -212,7 +212,7 @@ namespace XnaGame
                 position += new Vector2(16, 0);
             }
 
-            if (num2 > 0)
+            if (remainder > 0)
             {
                 if (increased)
                 {
@@ -221,7 +221,7 @@ namespace XnaGame
 
                 // The partial star crops the texture's left part in proportion to the units, e.g.
                 // 7 shows 64*7/10 = 44 pixels of a 64-pixel-wide image.
-                Rectangle recSource = new Rectangle(0, 0, 64 * num2 / 10, 64);
+                Rectangle recSource = new Rectangle(0, 0, 64 * remainder / 10, 64);
                 spriteBatch.Draw(starImage, position + new Vector2(2, 2), null, shadow, 0f, origin, scale, 0, 0f);
                 // A dim full star is drawn first so the uncovered part of the partial star still
                 // shows as empty.
@@ -245,11 +245,11 @@ namespace XnaGame
             StringBuilder builder = ScreenManager.Text;
 
             //Draw Icon
-            int image0 = index / 2;
+            int row = index / 2;
             // Player icons sit in a 2x2 grid of 128-pixel cells: index 0..3 maps to column
             // index%2, row index/2.
-            int image1 = index - (image0 * 2);
-            Rectangle source = new Rectangle(image1 * 128, image0 * 128, 128, 128);
+            int col = index - (row * 2);
+            Rectangle source = new Rectangle(col * 128, row * 128, 128, 128);
             SpriteEffects mirror = 0;
             // Players 1 and 3 are mirrored, presumably to face the other way from players 0 and 2.
             if (index == 1 || index == 3)
@@ -279,9 +279,9 @@ namespace XnaGame
             DrawText.Carved(spriteBatch, font, builder.Format(Strings.StatsShots, shots), position + new Vector2(100, 62), TransitionAlpha);
             DrawText.Carved(spriteBatch, font, builder.Format(Strings.StatsHits, hits, percent), position + new Vector2(100, 92), TransitionAlpha);
 
-            DrawAbility(spriteBatch, Strings.AbilityEndurance, playerData.Endurance, position + new Vector2(280, -2), IncreaseAbility[index, (int)PlayerAbilities.Endurance]);
-            DrawAbility(spriteBatch, Strings.AbilityAgility, playerData.Agility, position + new Vector2(280, 39), IncreaseAbility[index, (int)PlayerAbilities.Agility]);
-            DrawAbility(spriteBatch, Strings.AbilityAccuracy, playerData.Accuracy, position + new Vector2(280, 80), IncreaseAbility[index, (int)PlayerAbilities.Accuracy]);
+            DrawAbility(spriteBatch, Strings.AbilityEndurance, playerData.Endurance, position + new Vector2(280, -2), abilityIncreased[index, (int)PlayerAbilities.Endurance]);
+            DrawAbility(spriteBatch, Strings.AbilityAgility, playerData.Agility, position + new Vector2(280, 39), abilityIncreased[index, (int)PlayerAbilities.Agility]);
+            DrawAbility(spriteBatch, Strings.AbilityAccuracy, playerData.Accuracy, position + new Vector2(280, 80), abilityIncreased[index, (int)PlayerAbilities.Accuracy]);
         }
 
         public override void Draw(GameTime gameTime)
@@ -413,12 +413,12 @@ namespace XnaGame
             SpriteFont font = GameApp.Instance.Res.FontInfo;
 
             Color color = Color.White * screen.TransitionAlpha;
-            Color color1 = Const.DarkBrown * screen.TransitionAlpha;
+            Color textColor = Const.DarkBrown * screen.TransitionAlpha;
 
             Vector2 origin = new Vector2(0, font.LineSpacing / 2);
 
             GameApp.Instance.Res.ButtonABXY.Draw(spriteBatch, position, color, 0.5f, image);
-            spriteBatch.DrawString(font, text, position + new Vector2(20, 0), color1, 0, origin, 1.0f, SpriteEffects.None, 0);
+            spriteBatch.DrawString(font, text, position + new Vector2(20, 0), textColor, 0, origin, 1.0f, SpriteEffects.None, 0);
         }
     }
 }
