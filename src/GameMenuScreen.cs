@@ -56,7 +56,7 @@ namespace XnaGame
             else
                 menuPosition.Y += t * 1024;
 
-            float vertPos = 76.0f;
+            float spacing = 76.0f;
 
             Vector2 position = new Vector2(0f, 240);
             // Shift the list down 12 pixels for each entry below six, and widen the spacing by the
@@ -64,7 +64,7 @@ namespace XnaGame
             // pixels apart.
             int adjust = (6 - menuEntries.Count) * 12;
             position.Y += adjust;
-            vertPos += adjust;
+            spacing += adjust;
             for (int index = 0; index < menuEntries.Count; index++)
             {
                 MenuEntry menuEntry = menuEntries[index];
@@ -73,16 +73,16 @@ namespace XnaGame
 
                 // Even entries get -1 and odd ones +1, so neighbouring entries slide out to
                 // opposite sides.
-                int width = index & 1;
-                if (width == 0) width = -1;
+                int side = index & 1;
+                if (side == 0) side = -1;
                 if (State == ScreenState.TransitionOn)
-                    position.X += t * 800 * width;
+                    position.X += t * 800 * side;
                 else
-                    position.X -= t * 1024 * width;
+                    position.X -= t * 1024 * side;
 
                 menuEntry.Position = position;
                 
-                position.Y += vertPos;
+                position.Y += spacing;
             }
 
             int i;
@@ -122,8 +122,7 @@ namespace XnaGame
             // Panel is the title width plus 200, never below 400, stretched from the 512 pixel
             // wide entry art.
             if (width < 400f) width = 400f;    // Min width
-            float ww = bkEntries.Width;
-            Vector2 scale = new Vector2(width / ww, 1f);
+            Vector2 scale = new Vector2(width / bkEntries.Width, 1f);
             Vector2 origin = new Vector2(256f, 36f);
             Rectangle rectSource = new Rectangle(0, 0, 512, 72);
 
