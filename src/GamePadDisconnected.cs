@@ -133,14 +133,14 @@ namespace XnaGame
                 backgroundRectangle.Y + vPad + font.LineSpacing / 2);
             for (int i = 0; i < line.Length; i++)
             {
-                Vector2 fScale = new Vector2(font.MeasureString(line[i]).X / 2, font.LineSpacing / 2);
+                Vector2 origin = new Vector2(font.MeasureString(line[i]).X / 2, font.LineSpacing / 2);
                 // A dark copy offset by one pixel up and left is drawn first to give the light
                 // text an edge.
                 spriteBatch.DrawString(font, line[i], pos + new Vector2(-1f, -1f),
-                    Const.WoodDark * TransitionAlpha, 0f, fScale, 1, SpriteEffects.None, 0f);
+                    Const.WoodDark * TransitionAlpha, 0f, origin, 1, SpriteEffects.None, 0f);
 
                 spriteBatch.DrawString(font, line[i], pos,
-                    Const.WoodLight * TransitionAlpha, 0f, fScale, 1, SpriteEffects.None, 0f);
+                    Const.WoodLight * TransitionAlpha, 0f, origin, 1, SpriteEffects.None, 0f);
 
                 pos.Y += font.LineSpacing + interline;
             }
