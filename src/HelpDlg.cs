@@ -189,8 +189,8 @@ namespace XnaGame
         {
             GraphicsDevice graphics = ScreenManager.GraphicsDevice;
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            Rectangle myView;
-            Vector2 titlePosition, textOrigin;
+            Rectangle backgroundRectangle;
+            Vector2 textOrigin;
             Color textColor;
             StringBuilder text;
             int i;
@@ -199,8 +199,8 @@ namespace XnaGame
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 0.5f);
             spriteBatch.Begin();
             // Draw background
-            myView = new Rectangle((graphics.Viewport.Width - 800) / 2, (graphics.Viewport.Height-512)/2, 800, 512);
-            spriteBatch.Draw(background, myView, null, Color.White * TransitionAlpha);
+            backgroundRectangle = new Rectangle((graphics.Viewport.Width - 800) / 2, (graphics.Viewport.Height-512)/2, 800, 512);
+            spriteBatch.Draw(background, backgroundRectangle, null, Color.White * TransitionAlpha);
             textColor = Const.DarkBrown * TransitionAlpha;
             // Draw page selector
             text = ScreenManager.Text;
@@ -211,10 +211,10 @@ namespace XnaGame
             text.AppendInt(selectedPage + 1);
             text.Append("/");
             text.AppendInt(totalPages);
-            titlePosition = fontInfo.MeasureString(text) / 2.0f;
+            textOrigin = fontInfo.MeasureString(text) / 2.0f;
           
-            spriteBatch.DrawString(fontInfo, text, new Vector2(myView.Right - 80, myView.Top + 40),
-                                       textColor, 0, titlePosition, 1, SpriteEffects.None, 0);
+            spriteBatch.DrawString(fontInfo, text, new Vector2(backgroundRectangle.Right - 80, backgroundRectangle.Top + 40),
+                                       textColor, 0, textOrigin, 1, SpriteEffects.None, 0);
             // Draw content
             switch (selectedPage)
             {
