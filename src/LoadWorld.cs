@@ -59,36 +59,36 @@ namespace XnaGame
 
         void AddBuilding(BuildingData data)
         {
-            Resources _res = AppInstance.Res;
+            Resources res = AppInstance.Res;
 
-            Building _building = new Building();
-            _building.SetBBTree(_res.Building[Const.GetBuildingNum(data.Building)], data.Position, data.Angle);
-            _building.Initialize(_res.HorseTT, data);
+            Building building = new Building();
+            building.SetBBTree(res.Building[Const.GetBuildingNum(data.Building)], data.Position, data.Angle);
+            building.Initialize(res.HorseTT, data);
 
-            Objects3D.Add(_building);
+            Objects3D.Add(building);
         }
 
         void AddStuff(StuffData data)
         {
-            StuffObject barr = new StuffObject();
+            StuffObject stuff = new StuffObject();
             // The mesh name is zero-padded to two digits, so ModelXX 7 gives "mesh07".
-            string varName = "mesh" + data.ModelXX.ToString("00");
-            barr.SetBBTree(AppInstance.Res.Stuff[data.Stuff], varName, data.Position, data.Angle );
-            Objects3D.Add(barr);
+            string meshName = "mesh" + data.ModelXX.ToString("00");
+            stuff.SetBBTree(AppInstance.Res.Stuff[data.Stuff], meshName, data.Position, data.Angle );
+            Objects3D.Add(stuff);
         }
 
         void AddSign(Point coord, float angle)
         {
-            CitySign Sign = new CitySign();
-            Sign.SetBBTree(AppInstance.Res.Signs, new Vector3(coord.X, 0f, coord.Y), angle);
-            Objects3D.Add(Sign);
+            CitySign sign = new CitySign();
+            sign.SetBBTree(AppInstance.Res.Signs, new Vector3(coord.X, 0f, coord.Y), angle);
+            Objects3D.Add(sign);
         }
 
-        void InitializeTerrein(City city)
+        void InitializeTerrain(City city)
         {
-            Terrain _terrain = new Terrain();
-            _terrain.Initialize(AppInstance.Res.Terrain, city);
-            Objects3D.Add(_terrain);
+            Terrain terrain = new Terrain();
+            terrain.Initialize(AppInstance.Res.Terrain, city);
+            Objects3D.Add(terrain);
         }
 
         /// <summary>
@@ -164,14 +164,14 @@ namespace XnaGame
                 }
             }
             // player position
-            Vector3 _start = city.PlayerStart + new Vector3(-(players - 1) * 50, 0, 500);
+            Vector3 start = city.PlayerStart + new Vector3(-(players - 1) * 50, 0, 500);
             for (int i = 0; i < 4; i++)
             {
                 if (playerLoad[i])
                 {
                     PlayerData player = AppInstance.GData.Player[i];
-                    player.Position = _start;
-                    _start.X += 100;
+                    player.Position = start;
+                    start.X += 100;
                     AddPlayer(i, player);
                 }                
                 else
@@ -187,7 +187,7 @@ namespace XnaGame
                 AddOutlaw(4 + p, city.ObjOutlaw[p]);
             }
             Objects3D.Outlaws = city.Outlaws;
-            InitializeTerrein(city);
+            InitializeTerrain(city);
             for (int t = 0; t < city.Buildings; t++)
             {
                 AddBuilding(city.ObjBuilding[t]);
