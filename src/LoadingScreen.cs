@@ -253,11 +253,11 @@ namespace XnaGame
                 base.Update(gameTime, true, false);
 
                 //Dim
-                BackgroundScreen g = ScreenManager.GetScreen<BackgroundScreen>();
-                if (g != null)
+                BackgroundScreen backgroundScreen = ScreenManager.GetScreen<BackgroundScreen>();
+                if (backgroundScreen != null)
                 {
-                    g.Update(gameTime, false, true);
-                    g.Draw(gameTime);
+                    backgroundScreen.Update(gameTime, false, true);
+                    backgroundScreen.Draw(gameTime);
                 }
             }
 
