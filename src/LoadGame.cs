@@ -13,9 +13,9 @@ namespace XnaGame
 		// 2:LoadExcursion
 		int type;
 
-		public LoadGame(int num)
+		public LoadGame(int loadType)
 		{
-			type = num;
+			type = loadType;
 		}
 
 		public override void LoadContent()

@@ -16,11 +16,11 @@ namespace XnaGame
     class LoadMainMenu : LoadingScreen
     {
         int type;
-        public LoadMainMenu(int num)
+        public LoadMainMenu(int loadType)
         {
             DrawAnimation = 1;
             DarkBackground = false;
-            type = num;
+            type = loadType;
         }
 
         public override void LoadContent()
