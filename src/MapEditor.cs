@@ -88,19 +88,19 @@ namespace XnaGame
             // Scales each city 94% toward the centre of a 1280x720 frame, but only in a copy:
             // CityData is a struct and the copy is not written back, so the towns keep the
             // positions loaded and Save writes them unchanged.
-            float half_width = 1280f / 2;
-            float half_height = 720f / 2;
+            float halfWidth = 1280f / 2;
+            float halfHeight = 720f / 2;
 
             List<CityData> list = AppInstance.GData.Cities;
             for (int i = 0; i < list.Count; i++)
             {
                 CityData city = list[i];
-                float x = city.Position.X - half_width;
+                float x = city.Position.X - halfWidth;
                 x = x * 94 / 100;
-                float y = city.Position.Y - half_height;
+                float y = city.Position.Y - halfHeight;
                 y = y * 94 / 100;
-                city.Position.X = x + half_width;
-                city.Position.Y = y + half_height;
+                city.Position.X = x + halfWidth;
+                city.Position.Y = y + halfHeight;
             }
         }
 
