@@ -101,7 +101,7 @@ namespace XnaGame
 
 		public override void HandleInput(GameTime gameTime, InputManager input)
 		{
-			PlayerIndex dptIndex;
+			PlayerIndex playerIndex;
 			
 			// Start Player.
 			for (int i = 0; i < 4; i++)
@@ -126,10 +126,10 @@ namespace XnaGame
 					// are asked to confirm.
 					if (AppInstance.GData.IsPlayerActive(i) && i != (int)AppInstance.StartPlayer.Value)
 					{
-						dptIndex = (PlayerIndex)i;
-						MessageBox.YesNo(dptIndex,
+						playerIndex = (PlayerIndex)i;
+						MessageBox.YesNo(playerIndex,
 							ConfirmAbandonAccepted,
-							string.Format(Strings.PlayerIndex, dptIndex.ToString()),
+							string.Format(Strings.PlayerIndex, playerIndex.ToString()),
 							Strings.ConfirmAbandonLine1);
 						// One confirmation box per frame; later pads are checked on a later frame.
 						break;
@@ -137,7 +137,7 @@ namespace XnaGame
 				}
 			}
 
-			if (input.IsButtonPressed(Buttons.Y, ControllingPlayer, out dptIndex))
+			if (input.IsButtonPressed(Buttons.Y, ControllingPlayer, out playerIndex))
 			{
 				// The storage prompt is offered only while the storage hint is shown and no other
 				// screen is on the stack above.
@@ -160,18 +160,18 @@ namespace XnaGame
 
 		void UpdateButtons()
 		{
-			bool playersActived = false;
+			bool playersActive = false;
 			for (int i=0; i<4; i++)
 			{
 				// The starting player does not count, so "Back/Leave" shows only when another
 				// player has joined.
 				if (GameApp.Instance.GData.IsPlayerActive(i) && i != (int)GameApp.Instance.StartPlayer.Value)
 				{
-					playersActived = true;
+					playersActive = true;
 					break;
 				}
 			}
-			if (playersActived)
+			if (playersActive)
 				menuInfo[0].Text = Strings.InfoBackLeave;
 			else
 				menuInfo[0].Text = Strings.InfoBack;
@@ -383,9 +383,9 @@ namespace XnaGame
 
 		void SetPlayerPositions()
 		{
-			int num = 0;
+			int playerCount = 0;
 			for (int i = 0; i < 4; i++)
-				if (modelPlayer[i] != null) num++;
+				if (modelPlayer[i] != null) playerCount++;
 
 			int cPlayer = 0;
 			for (int i = 0; i < 4; i++)
@@ -394,7 +394,7 @@ namespace XnaGame
 				{
 					// Centres the group on x = -200 with 100 px spacing: two players stand at -250
 					// and -150.
-					modelPlayer[i].SetPositionYaw(new Vector3(-200 - (num - 1) * 50 + cPlayer * 100, 0, 0), 180.0f);
+					modelPlayer[i].SetPositionYaw(new Vector3(-200 - (playerCount - 1) * 50 + cPlayer * 100, 0, 0), 180.0f);
 					cPlayer++;
 				}
 			}
