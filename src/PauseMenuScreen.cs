@@ -9,10 +9,10 @@ namespace XnaGame {
         }
 
         public void AddMenuEntry (string text, EventHandler<PlayerIndexEventArgs> eventHandler) {
-            var mn = new MenuEntry (text);
+            var menuEntry = new MenuEntry (text);
             if (eventHandler != null)
-                mn.Selected += eventHandler;
-            menuEntries.Add (mn);
+                menuEntry.Selected += eventHandler;
+            menuEntries.Add (menuEntry);
         }
 
         protected override void UpdateMenuLocations () {
@@ -31,12 +31,12 @@ namespace XnaGame {
             }
 
             for (int i = 0; i < menuInfo.Count; ++i) {
-                var mi = menuInfo[i];
-                Vector2 pos = mi.Position;
+                var info = menuInfo[i];
+                Vector2 pos = info.Position;
                 // Only Y is reset for the info items; X comes from the centring done when they are
                 // created.
                 pos.Y = menuPosition.Y + 350;
-                mi.Position = pos;
+                info.Position = pos;
             }
         }
 
@@ -46,8 +46,8 @@ namespace XnaGame {
             Vector2 size = font.MeasureString (title);
             Vector2 origin = size / 2;
 
-            Color onColor = Const.MenuTitleDark * TransitionAlpha;
-            Color ofColor = Const.MenuTitle * TransitionAlpha;
+            Color titleDark = Const.MenuTitleDark * TransitionAlpha;
+            Color titleColor = Const.MenuTitle * TransitionAlpha;
             Color white = Color.White * TransitionAlpha;
             float scale = 1;
 
@@ -55,8 +55,8 @@ namespace XnaGame {
             batch.Begin ();
             // The panel is scaled by 1.1 and anchored at its top centre on menuPosition.
             batch.Draw (background, menuPosition, null, white, 0, new Vector2 (background.Width / 2, 0), 1.1f, SpriteEffects.None, 0);
-            batch.DrawString (font, title, titlePosition + new Vector2 (-1, -1), onColor, 0, origin, scale, SpriteEffects.None, 0);
-            batch.DrawString (font, title, titlePosition, ofColor, 0, origin, scale, SpriteEffects.None, 0);
+            batch.DrawString (font, title, titlePosition + new Vector2 (-1, -1), titleDark, 0, origin, scale, SpriteEffects.None, 0);
+            batch.DrawString (font, title, titlePosition, titleColor, 0, origin, scale, SpriteEffects.None, 0);
             for (int i = 0; i < menuEntries.Count; ++i) {
                 bool selected = IsActive && i == selectedEntry;
                 menuEntries [i].Draw (this, selected, gameTime);
