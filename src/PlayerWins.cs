@@ -174,7 +174,7 @@ namespace XnaGame
 
             nameColor = Const.DarkBrown * TransitionAlpha;
 
-            float aw = 1;
+            float scale = 1;
             StringBuilder strb = ScreenManager.Text;
 
             // The shared builder is reused for every line, so each line must be built and drawn
@@ -182,10 +182,10 @@ namespace XnaGame
             strb.Copy(Strings.StatsScoreNF);
             strb.AppendInt(pdata.Score, 6);
             DrawText.Shadowed(spriteBatch, font, strb,
-                position + new Vector2(80, 22), nameColor, aw);
+                position + new Vector2(80, 22), nameColor, scale);
             DrawText.Shadowed(spriteBatch, font, strb.Format(
                 Strings.StatsTime, pdata.Stats.Time),
-                position + new Vector2(80, 52), nameColor, aw);
+                position + new Vector2(80, 52), nameColor, scale);
 
             int shots = pdata.Stats.Shots;
             int hits = pdata.Stats.Hits;
@@ -200,13 +200,13 @@ namespace XnaGame
 
             DrawText.Shadowed(spriteBatch, font, strb.Format(
                 Strings.StatsKills, pdata.Stats.Kills),
-                position + new Vector2(260, 14), nameColor, aw);
+                position + new Vector2(260, 14), nameColor, scale);
             DrawText.Shadowed(spriteBatch, font, strb.Format(
                 Strings.StatsShots, shots),
-                position + new Vector2(260, 36), nameColor, aw);
+                position + new Vector2(260, 36), nameColor, scale);
             DrawText.Shadowed(spriteBatch, font, strb.Format(
                 Strings.StatsHits, hits, percent),
-                position + new Vector2(260, 58), nameColor, aw);
+                position + new Vector2(260, 58), nameColor, scale);
         }
 
         /// <summary>
@@ -224,33 +224,33 @@ namespace XnaGame
             spriteBatch.Begin();
             spriteBatch.Draw(background, backgroundRectangle, color);
 
-            string Message = Strings.EndPlayerWins;
+            string message = Strings.EndPlayerWins;
             // Half the title width plus 4 pixels of padding, used to place the stars just outside
             // the text.
-            float halfWidth = (font.MeasureString(Message).X + 4) / 2;
-            Vector2 ppos = new Vector2(backgroundRectangle.X + backgroundRectangle.Width / 2,
+            float halfWidth = (font.MeasureString(message).X + 4) / 2;
+            Vector2 titlePosition = new Vector2(backgroundRectangle.X + backgroundRectangle.Width / 2,
                 backgroundRectangle.Y + 40 + font.LineSpacing / 2);
 
-            DrawText.Shadowed(spriteBatch, font, Message, ppos,
+            DrawText.Shadowed(spriteBatch, font, message, titlePosition,
                 Const.DarkBrown * TransitionAlpha, 1.2f + fadeScale, 1);
             // Three stars on each side, spaced 64 pixels times the current scale, so they move
             // outward as the title pulses.
-            spriteBatch.Draw(starImage, ppos +
+            spriteBatch.Draw(starImage, titlePosition +
                 new Vector2(-halfWidth - 64 * (0.25f + fadeScale), -4), null, color,
                 0, new Vector2(halfWidth, 32), 0.25f + fadeScale, SpriteEffects.None, 0);
-            spriteBatch.Draw(starImage, ppos +
+            spriteBatch.Draw(starImage, titlePosition +
                 new Vector2(+halfWidth, -4), null, color,
                 0, new Vector2(-halfWidth, 32), 0.25f + fadeScale, SpriteEffects.None, 0);
-            spriteBatch.Draw(starImage, ppos +
+            spriteBatch.Draw(starImage, titlePosition +
                 new Vector2(-halfWidth - 128 * (0.25f + fadeScale), -4), null, color,
                 0, new Vector2(halfWidth, 32), 0.25f + fadeScale, SpriteEffects.None, 0);
-            spriteBatch.Draw(starImage, ppos +
+            spriteBatch.Draw(starImage, titlePosition +
                 new Vector2(+halfWidth + 64 * (0.25f + fadeScale), -4), null, color,
                 0, new Vector2(-halfWidth, 32), 0.25f + fadeScale, SpriteEffects.None, 0);
-            spriteBatch.Draw(starImage, ppos +
+            spriteBatch.Draw(starImage, titlePosition +
                 new Vector2(-halfWidth - 192 * (0.25f + fadeScale), -4), null, color,
                 0, new Vector2(halfWidth, 32), 0.25f + fadeScale, SpriteEffects.None, 0);
-            spriteBatch.Draw(starImage, ppos +
+            spriteBatch.Draw(starImage, titlePosition +
                 new Vector2(+halfWidth + 128 * (0.25f + fadeScale), -4), null, color,
                 0, new Vector2(-halfWidth, 32), 0.25f + fadeScale, SpriteEffects.None, 0);
 
