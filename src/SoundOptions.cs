@@ -121,26 +121,26 @@ namespace XnaGame
 
             if (deltaVolume != 0)
             {
-                float v = 0;
+                float volume = 0;
                 // Any entry other than 0 is taken as music, which depends on there being just
                 // these two entries.
                 if (SelectedEntry == 0)
                 {
-                    v = GameApp.Instance.GData.Options.SoundVolume;
-                    GameApp.Instance.GData.Options.SoundVolume = MathHelper.Clamp(v + deltaVolume, 0, 1);
+                    volume = GameApp.Instance.GData.Options.SoundVolume;
+                    GameApp.Instance.GData.Options.SoundVolume = MathHelper.Clamp(volume + deltaVolume, 0, 1);
                 }
                 else
                 {
-                   v = GameApp.Instance.GData.Options.MusicVolume;
-                   GameApp.Instance.GData.Options.MusicVolume = MathHelper.Clamp(v + deltaVolume, 0, 1);
+                   volume = GameApp.Instance.GData.Options.MusicVolume;
+                   GameApp.Instance.GData.Options.MusicVolume = MathHelper.Clamp(volume + deltaVolume, 0, 1);
                    // Music volume goes to MediaPlayer at once so the change can be heard; effects
                    // volume is only stored.
                    MediaPlayer.Volume = GameApp.Instance.GData.Options.MusicVolume;
                 }
                 // Uses the value before clamping, so the click plays only when the bar could
                 // actually move, with no sound at 0 or 1.
-                if ( (deltaVolume > 0 && v < 1) || 
-                     (deltaVolume < 0 && v > 0))
+                if ( (deltaVolume > 0 && volume < 1) || 
+                     (deltaVolume < 0 && volume > 0))
                 {
                     PlaySound(Sound.MenuUpDown);
                 }
