@@ -15,7 +15,7 @@ namespace XnaGame
   class Scores : Screen
   {
     Texture2D background;
-    Texture2D gui;
+    Texture2D playerImage;
     RenderTarget2D playersPic;
     List<MenuInfo> menuInfo;
     SpriteFont font;
@@ -34,22 +34,22 @@ namespace XnaGame
     public override void LoadContent()
     {
       background = AppInstance.Res.DlgScores;
-      gui = AppInstance.Res.Player;
+      playerImage = AppInstance.Res.Player;
       // The atlas is built once at load time and rebuilt in Draw only if the device loses its
       // contents.
       MakePlayersPic();
 
-      Vector2 rocket;
+      Vector2 center;
       Viewport viewport = GameApp.Instance.GraphicsDevice.Viewport;
-      rocket = new Vector2(viewport.Width / 2, GameApp.Instance.GraphicsDevice.Viewport.Height / 2);
+      center = new Vector2(viewport.Width / 2, GameApp.Instance.GraphicsDevice.Viewport.Height / 2);
 
       // The close item sits centred, 32 pixels above the bottom edge of the dialog.
-      MenuInfo.CenterPositions(menuInfo, rocket.X, rocket.Y + background.Height / 2 - 32 - font.LineSpacing / 2);
+      MenuInfo.CenterPositions(menuInfo, center.X, center.Y + background.Height / 2 - 32 - font.LineSpacing / 2);
     }
     public override void UnloadContent()
     {
       background = null;
-      gui = null;
+      playerImage = null;
 
       playersPic.Dispose();
 
@@ -95,11 +95,11 @@ namespace XnaGame
       {
         // Cell index: entry 5 gives row 1, column 1, so its viewport starts at (128,128). Only
         // entries 0 to 7 fit inside the 512 by 512 target.
-        int r = i / 4;        // radek = i / 4
-        int s = i - r * 4;    // sloupec = i - radek * 4
+        int row = i / 4;          // radek = i / 4
+        int col = i - row * 4;    // sloupec = i - radek * 4
         // The viewport is set before the null check, so a missing player leaves its cell
         // transparent from the clear.
-        Viewport vp = new Viewport(s * 128, r * 128, 128, 128);
+        Viewport vp = new Viewport(col * 128, row * 128, 128, 128);
         device.Viewport = vp;
 
         PlayerData player = highScores[i].Player;
@@ -117,9 +117,9 @@ namespace XnaGame
         // Bone 3's scaled height sets where the camera looks, so portraits of taller players stay
         // framed.
         float h = (drawPlayer.AnimationManager.WorldTransforms[3] * drawPlayer.BoneScale[3]).Translation.Y;
-        Vector3 up = drawPlayer.Position + new Vector3(0f, h - 18f, 118f);
+        Vector3 cameraPosition = drawPlayer.Position + new Vector3(0f, h - 18f, 118f);
         Vector3 target = drawPlayer.Position + new Vector3(0f, h - 28f, 0f);
-        CameraBase camera = new CameraBase(up, target, Vector3.Up, 1f, 10000f, 1f);
+        CameraBase camera = new CameraBase(cameraPosition, target, Vector3.Up, 1f, 10000f, 1f);
 
         device.BlendState = BlendState.AlphaBlend;
         device.DepthStencilState = DepthStencilState.Default;
@@ -138,16 +138,16 @@ namespace XnaGame
 
       DrawText.Shadowed(spriteBatch, font, text.Format("#{0}.", index + 1), position + new Vector2(0, 40), color);
 
-      spriteBatch.Draw(gui, new Rectangle((int)position.X + 42, (int)position.Y + 2, 56, 56), null, Const.ShadowColor * TransitionAlpha);
-      spriteBatch.Draw(gui, new Rectangle((int)position.X + 40, (int)position.Y, 56, 56), null, Color.White * TransitionAlpha * 0.5f);
+      spriteBatch.Draw(playerImage, new Rectangle((int)position.X + 42, (int)position.Y + 2, 56, 56), null, Const.ShadowColor * TransitionAlpha);
+      spriteBatch.Draw(playerImage, new Rectangle((int)position.X + 40, (int)position.Y, 56, 56), null, Color.White * TransitionAlpha * 0.5f);
 
-      float sc = 0.8f;
-      DrawText.Shadowed(spriteBatch, font, text.Format(Strings.StatsScore, "-"), position + new Vector2(120, 17), color, sc);
-      DrawText.Shadowed(spriteBatch, font, text.Format(Strings.StatsTime, "-"), position + new Vector2(120, 34), color, sc);
+      float scale = 0.8f;
+      DrawText.Shadowed(spriteBatch, font, text.Format(Strings.StatsScore, "-"), position + new Vector2(120, 17), color, scale);
+      DrawText.Shadowed(spriteBatch, font, text.Format(Strings.StatsTime, "-"), position + new Vector2(120, 34), color, scale);
       text.Format(Strings.StatsKills, "-");
       text.Append(" / ");
       text.InsertString(Strings.StatsHits, "-", "-");
-      DrawText.Shadowed(spriteBatch, font, text, position + new Vector2(120, 51), color, sc);
+      DrawText.Shadowed(spriteBatch, font, text, position + new Vector2(120, 51), color, scale);
     }
     private void DrawPlayer(SpriteBatch spriteBatch, Vector2 position, int index)
     {
@@ -162,19 +162,19 @@ namespace XnaGame
       DrawText.Shadowed(spriteBatch, font, text.Format("#{0}.", index + 1), position + new Vector2(0, 40), color);
 
       // Must use the same row and column rule as MakePlayersPic, or the wrong portrait is shown.
-      int r = index / 4;        // radek = index / 4
-      int s = index - r * 4;    // sloupec = index - radek * 4
-      Rectangle bounds = new Rectangle(s * 128, r * 128, 128, 128);
+      int row = index / 4;          // radek = index / 4
+      int col = index - row * 4;    // sloupec = index - radek * 4
+      Rectangle bounds = new Rectangle(col * 128, row * 128, 128, 128);
 
       spriteBatch.Draw(playersPic, new Rectangle((int)position.X + 42, (int)position.Y + 2, 56, 56), bounds, Const.ShadowColor * TransitionAlpha);
       spriteBatch.Draw(playersPic, new Rectangle((int)position.X + 40, (int)position.Y, 56, 56), bounds, Color.White * TransitionAlpha);
 
-      float sc = 0.8f;
+      float scale = 0.8f;
       text.Copy(Strings.StatsScoreNF);
       text.AppendInt(player.Score, 6);
 
-      DrawText.Shadowed(spriteBatch, font, text, position + new Vector2(120, 17), color, sc);
-      DrawText.Shadowed(spriteBatch, font, text.Format(Strings.StatsTime, player.Stats.Time), position + new Vector2(120, 34), color, sc);
+      DrawText.Shadowed(spriteBatch, font, text, position + new Vector2(120, 17), color, scale);
+      DrawText.Shadowed(spriteBatch, font, text.Format(Strings.StatsTime, player.Stats.Time), position + new Vector2(120, 34), color, scale);
       // diff
       int x = (int)(font.MeasureString(text).X * 0.9f);
       int diff = AppInstance.GData.HiScores[index].Difficulty;
@@ -191,7 +191,7 @@ namespace XnaGame
         // Every value other than 0 or 1 is shown as the hardest difficulty.
         text.Copy(Strings.NewGameDifficulty2);
       }
-      DrawText.Shadowed(spriteBatch, font, text, position + new Vector2(120 + x, 34), color, sc);
+      DrawText.Shadowed(spriteBatch, font, text, position + new Vector2(120 + x, 34), color, scale);
 
       int shots = player.Stats.Shots, hits = player.Stats.Hits;
       int percentage = 0;
@@ -205,11 +205,11 @@ namespace XnaGame
       text.Append(" / ");
       text.InsertInt(Strings.StatsHits, hits, percentage);
 
-      DrawText.Shadowed(spriteBatch, font, text, position + new Vector2(120, 51), color, sc);
+      DrawText.Shadowed(spriteBatch, font, text, position + new Vector2(120, 51), color, scale);
 
       if (AppInstance.GData.HiScores[index].Killed)
       {
-        DrawText.Shadowed(spriteBatch, font, Strings.HiScoresKilled, position + new Vector2(280, 17), Color.Red * TransitionAlpha, sc, 1);
+        DrawText.Shadowed(spriteBatch, font, Strings.HiScoresKilled, position + new Vector2(280, 17), Color.Red * TransitionAlpha, scale, 1);
       }
     }
 
