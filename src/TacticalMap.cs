@@ -419,23 +419,23 @@ namespace XnaGame
             AppInstance.Res.ButtonGBS.Draw(spriteBatch, position, color, 0.625f, 0);
 
             // Draw pic
-            int j = index / 2;
+            int row = index / 2;
             // Player pictures sit in a 2x2 grid of 128 pixel cells: index 3 gives column 1, row 1.
-            int i = index - j * 2;
-            Rectangle rectSource = new Rectangle(i * 128, j * 128, 128, 128);
+            int col = index - row * 2;
+            Rectangle rectSource = new Rectangle(col * 128, row * 128, 128, 128);
             spriteBatch.Draw(AppInstance.Res.PlayerPic, new Rectangle((int)position.X - 17, (int)position.Y - 17,
                                                                                  size * 2 - 6, size * 2 - 6), rectSource, color);
 
             // Draw Buttons
-            rectSource = new Rectangle(64 + i * 32, j * 32, 32, 32);
-            spriteBatch.Draw(AppInstance.Res.ButtonGBS.Texture, new Rectangle((int)position.X - size + i * size,
-                                                                                 (int)position.Y - size + j * size, size, size), rectSource, color);
+            rectSource = new Rectangle(64 + col * 32, row * 32, 32, 32);
+            spriteBatch.Draw(AppInstance.Res.ButtonGBS.Texture, new Rectangle((int)position.X - size + col * size,
+                                                                                 (int)position.Y - size + row * size, size, size), rectSource, color);
 
             // Press the flashing white color button.
             if (!active)
             {
-                float alpha = 1 + pulsate * 0.1f * startFade;
-                GameApp.Instance.Res.ButtonGBS.Draw(spriteBatch, position, Color.White * TransitionAlpha, alpha * 0.5f, 3);
+                float scale = 1 + pulsate * 0.1f * startFade;
+                GameApp.Instance.Res.ButtonGBS.Draw(spriteBatch, position, Color.White * TransitionAlpha, scale * 0.5f, 3);
             }
         }
 
@@ -519,8 +519,8 @@ namespace XnaGame
                     pos.Y = MathHelper.Clamp(pos.Y * 80.0f, -16.0f, 16.0f);
                     posSelected = posSelected + pos;
                 }
-                Color cs = Color.DarkRed * TransitionAlpha * SightAlpha * 0.8f;
-                spriteBatch.Draw(sightImage, posSelected, null, cs, 0.0f, new Vector2(32, 32), SightSize * 0.8f, SpriteEffects.None, 0);
+                Color sightColor = Color.DarkRed * TransitionAlpha * SightAlpha * 0.8f;
+                spriteBatch.Draw(sightImage, posSelected, null, sightColor, 0.0f, new Vector2(32, 32), SightSize * 0.8f, SpriteEffects.None, 0);
             }
 
             for (int index = 0; index < CityList.Count; index++)
@@ -528,14 +528,14 @@ namespace XnaGame
                 Color color = new Color(178, 111, 34);
                 Color infoColor = Const.DarkBrown;
 
-                float fade = 1 + pulsate * 0.2f * selectionFade[index];
+                float scale = 1 + pulsate * 0.2f * selectionFade[index];
 
                 // If this menu item is being selected, pump its alpha too.
                 bool select = (IsActive && (index == selectedCity));
                 if (select)
                 {
                     // Tint is brightened by the pulse, up to 1.4x, while alpha stays opaque.
-                    color = color * fade;
+                    color = color * scale;
                     color.A = 255;
                 }
 
@@ -546,7 +546,7 @@ namespace XnaGame
                     infoColor = new Color(96, 96, 96, 230);
                 }
 
-                spriteBatch.Draw(cityImage, CityList[index].Position, null, color * TransitionAlpha, 0f, origin, fade * 0.2f, SpriteEffects.None, 0);
+                spriteBatch.Draw(cityImage, CityList[index].Position, null, color * TransitionAlpha, 0f, origin, scale * 0.2f, SpriteEffects.None, 0);
                 // Brightened copy of the city tint is used for the selected name and the stars.
                 color = color * 2;
                 color.A = 255;
@@ -555,13 +555,13 @@ namespace XnaGame
                 string city = CityList[index].Name;
                 Vector2 origin2 = new Vector2(font.MeasureString(city).X / 2, font.LineSpacing / 2);
                 spriteBatch.DrawString(font, city, pos + new Vector2(1, 1), new Color(16, 16, 16, 64) * TransitionAlpha, 0,
-                                       origin2, fade, SpriteEffects.None, 0);
+                                       origin2, scale, SpriteEffects.None, 0);
                 if (select)
                     spriteBatch.DrawString(font, city, pos, color * TransitionAlpha, 0,
-                                           origin2, fade, SpriteEffects.None, 0);
+                                           origin2, scale, SpriteEffects.None, 0);
                 else
                     spriteBatch.DrawString(font, city, pos, infoColor * TransitionAlpha, 0,
-                                           origin2, fade, SpriteEffects.None, 0);
+                                           origin2, scale, SpriteEffects.None, 0);
 
                 if (!isCompleted)
                 {
@@ -571,7 +571,7 @@ namespace XnaGame
                     pos = pos + new Vector2(-numStars * 8, -16);
                     for (int a = 0; a <= numStars; a++)
                     {
-                        spriteBatch.Draw(starImage, pos, null, color * TransitionAlpha, 0f, origin, fade * 0.25f, SpriteEffects.None, 0);
+                        spriteBatch.Draw(starImage, pos, null, color * TransitionAlpha, 0f, origin, scale * 0.25f, SpriteEffects.None, 0);
                         pos += new Vector2(16, 0);
                     }
                 }
