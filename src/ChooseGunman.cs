@@ -258,7 +258,7 @@ namespace XnaGame
 
       // Increment the hat
       data.Hat++;
-      if (data.Hat >= 10) data.Hat = 0;
+      if (data.Hat >= Const.HatsCount) data.Hat = 0;
 
       player.Initialize(data, GameApp.Instance.Res.Guns, GameApp.Instance.Res.Hats);
     }
