@@ -122,12 +122,12 @@ namespace XnaGame
         /// con nada, le añade la velocidad de la gravedad.
         /// </summary>
         /// <param name="xobject"></param>
-        /// <param name="elapseSeconds"></param>
+        /// <param name="elapsedSeconds"></param>
         /// <returns></returns>
-        public static Vector3 AddGravity(XObject xobject, float elapseSeconds, XObjectPool objects3D)
+        public static Vector3 AddGravity(XObject xobject, float elapsedSeconds, XObjectPool objects3D)
         {
             // Falling speed builds up across frames in gVelocity and resets only on landing.
-            xobject.gVelocity += Gravity * elapseSeconds;
+            xobject.gVelocity += Gravity * elapsedSeconds;
 
             Vector3 position = xobject.Position;
 
@@ -137,7 +137,7 @@ namespace XnaGame
             // A floorRadius sphere is swept downward from the object origin with this frame's
             // fall.
             CollisionDetection.Sphere(xobject, ref position, floorRadius,
-                -deltaPosition + xobject.gVelocity * elapseSeconds, objects3D);
+                -deltaPosition + xobject.gVelocity * elapsedSeconds, objects3D);
 
             if (CData.collisionFound)
             {
@@ -149,7 +149,7 @@ namespace XnaGame
                 return position;
             }
 
-            position += xobject.gVelocity * elapseSeconds;
+            position += xobject.gVelocity * elapsedSeconds;
 
             return position;
         }

@@ -72,13 +72,13 @@ namespace XnaGame {
             UpdatePositionOffset();
         }
 
-        bool UpdateAzimuthA(InputManager input, float elapseSeconds) {
+        bool UpdateAzimuthA(InputManager input, float elapsedSeconds) {
             var changedUP = false;
 
             // D-pad turns at one radian per second and wraps into [-π, π].
             if (input.padState[ControllingPlayer].DPad.Right == ButtonState.Pressed) 
             {
-                Azimuth += elapseSeconds;
+                Azimuth += elapsedSeconds;
                 if (Azimuth > MathHelper.Pi) {
                     Azimuth -= MathHelper.TwoPi;
                 }
@@ -86,7 +86,7 @@ namespace XnaGame {
             } 
             else if (input.padState[ControllingPlayer].DPad.Left == ButtonState.Pressed)
             {
-                Azimuth -= elapseSeconds;
+                Azimuth -= elapsedSeconds;
                 if (Azimuth < -MathHelper.Pi) {
                     Azimuth += MathHelper.TwoPi;
                 }
@@ -94,7 +94,7 @@ namespace XnaGame {
             }
             else if (SpeedAzimuth > 0f)
             {
-                float maxDistanceThisFrame = SpeedAzimuth * elapseSeconds;
+                float maxDistanceThisFrame = SpeedAzimuth * elapsedSeconds;
                 float deltaAngle = MathHelper.Clamp(MathHelper.WrapAngle(DesiredAzimuth - Azimuth), -maxDistanceThisFrame, maxDistanceThisFrame);
                 Azimuth = MathHelper.WrapAngle(Azimuth + deltaAngle);
                 changedUP = true;
@@ -102,16 +102,16 @@ namespace XnaGame {
             return changedUP;
         }
 
-        bool UpdateAzimuthB(InputManager input, float elapseSeconds) {
+        bool UpdateAzimuthB(InputManager input, float elapsedSeconds) {
             var changedUP = false;
             var right = input.padState[ControllingPlayer].ThumbSticks.Right;
             // Ignores stick movement of 0.1 or less so a resting stick does not drift.
             if (right.X > 0.1f || right.X < -0.1f) {
-                Azimuth = MathHelper.WrapAngle(Azimuth - elapseSeconds * right.X);
+                Azimuth = MathHelper.WrapAngle(Azimuth - elapsedSeconds * right.X);
                 changedUP = true;
             }
             else if (SpeedAzimuth > 0f) {
-                float maxDistanceThisFrame = SpeedAzimuth * elapseSeconds;
+                float maxDistanceThisFrame = SpeedAzimuth * elapsedSeconds;
                 float deltaAngle = MathHelper.Clamp(MathHelper.WrapAngle(DesiredAzimuth - Azimuth), -maxDistanceThisFrame, maxDistanceThisFrame);
                 Azimuth = MathHelper.WrapAngle(Azimuth + deltaAngle);
                 changedUP = true;                
@@ -119,12 +119,12 @@ namespace XnaGame {
             return changedUP;
         }
 
-        public void HandleInput(InputManager input, float elapseSeconds) {
+        public void HandleInput(InputManager input, float elapsedSeconds) {
             bool changed = false;
         if (GameApp.Instance.GData.Options.ControlMethod[ControllingPlayer] == 0) {
-                changed = UpdateAzimuthA(input, elapseSeconds);
+                changed = UpdateAzimuthA(input, elapsedSeconds);
             } else {
-                changed = UpdateAzimuthB(input, elapseSeconds);
+                changed = UpdateAzimuthB(input, elapsedSeconds);
             }
             var right = input.padState[ControllingPlayer].ThumbSticks.Right;
             // Zenith changes only with a strong stick push, more than 0.7, and always stays within
@@ -133,29 +133,29 @@ namespace XnaGame {
                 if (GameApp.Instance.GData.Options.InvertYAxis) {
                     right.Y = -right.Y;
                 }
-                Zenith = MathHelper.Clamp(Zenith - right.Y * elapseSeconds, ZenithMin, ZenithMax);
+                Zenith = MathHelper.Clamp(Zenith - right.Y * elapsedSeconds, ZenithMin, ZenithMax);
                 changed = true;
             }
             if (!Multiplayer) {
                 if (input.padState[ControllingPlayer].DPad.Up == ButtonState.Pressed) {
-                    Radius = MathHelper.Clamp(Radius - 1000f * elapseSeconds, RadiusMin, RadiusMax);
+                    Radius = MathHelper.Clamp(Radius - 1000f * elapsedSeconds, RadiusMin, RadiusMax);
                     changed = true;
                 }
                 if (input.padState[ControllingPlayer].DPad.Down == ButtonState.Pressed) {
-                    Radius = MathHelper.Clamp(Radius + 1000f * elapseSeconds, RadiusMin, RadiusMax);
+                    Radius = MathHelper.Clamp(Radius + 1000f * elapsedSeconds, RadiusMin, RadiusMax);
                     changed = true;
                 }
             } else {
                 // slowly get to the right place
                 if (Radius < RadiusMin) {
-                    Radius += 1000f * elapseSeconds;
+                    Radius += 1000f * elapsedSeconds;
                     if (Radius > RadiusMin) {
                         Radius = RadiusMin;
                     }
                     changed = true;
                 }
                 if (Zenith < ZenithMin) {
-                    Zenith += 1f * elapseSeconds;
+                    Zenith += 1f * elapsedSeconds;
                     if (Zenith > ZenithMin) {
                         Zenith = ZenithMin;
                     }
@@ -167,7 +167,7 @@ namespace XnaGame {
         }
 
         public void Update(Vector3 target, GameTime gameTime, InputManager input, bool multiplayer) {
-            var elapseSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            var elapsedSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
             // Limits change only when the mode switches; multiplayer uses a higher minimum radius
             // and zenith and a stronger Damping.
             if (multiplayer != Multiplayer) {
@@ -183,7 +183,7 @@ namespace XnaGame {
                     ZenithMin  = MathHelper.ToRadians(50.0f);
                 }
             }
-            HandleInput(input, elapseSeconds);
+            HandleInput(input, elapsedSeconds);
             GameApp.Instance.GData.CameraAzimuth = Azimuth;
 
             LookAt = target;
@@ -194,7 +194,7 @@ namespace XnaGame {
             // Moves part way toward desiredPosition each frame. With Damping 4 at 60 fps about
             // 6.7% of the gap is closed; clamping keeps the step from passing the target on long
             // frames.
-            var lerp = MathHelper.Clamp(elapseSeconds * Damping, 0f, 1f);
+            var lerp = MathHelper.Clamp(elapsedSeconds * Damping, 0f, 1f);
             Position = Vector3.Lerp(Position, desiredPosition, lerp);
             UpdateFrustum();
         }

@@ -23,7 +23,7 @@ namespace XnaGame
         public static float Pulsate = 0;
         public static int FPS = 0;
         public static int frameCounter = 0;
-        public static float elapseTime = 0;
+        public static float elapsedTime = 0;
         // {0,-1},{1,0},{0,1},{-1,0},
         public static int[,] XYoff = { { 0, -1 }, { 1, 0 }, { 0, 1 }, { -1, 0 } };
 
@@ -34,11 +34,11 @@ namespace XnaGame
         public static void CalculateFPS(GameTime gameTime)
         {
             frameCounter++;
-            elapseTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-            if (elapseTime >= 1000.0f)
+            elapsedTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+            if (elapsedTime >= 1000.0f)
             {
                 Helper.FPS = frameCounter;
-                Helper.elapseTime = 0;
+                Helper.elapsedTime = 0;
                 Helper.frameCounter = 0;
             }
         }

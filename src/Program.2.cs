@@ -865,7 +865,7 @@ public class SpringCamera : CameraBase
         this.UpdatePositionOffset();
     }
 
-    public void HandleInput(InputManager input, float elapseSeconds)
+    public void HandleInput(InputManager input, float elapsedSeconds)
     {
         bool changed = false;
 
@@ -873,14 +873,14 @@ public class SpringCamera : CameraBase
         // so it stays within [-π, π].
         if (input.padState[this.controllingPlayer].DPad.Right == ButtonState.Pressed)
         {
-            this.Azimuth += elapseSeconds;
+            this.Azimuth += elapsedSeconds;
             if (this.Azimuth > MathHelper.Pi)
                 this.Azimuth -= MathHelper.TwoPi;
             changed = true;
         }
         if (input.padState[this.controllingPlayer].DPad.Left == ButtonState.Pressed)
         {
-            this.Azimuth -= elapseSeconds;
+            this.Azimuth -= elapsedSeconds;
             if (this.Azimuth < -MathHelper.Pi)
                 this.Azimuth += MathHelper.TwoPi;
             changed = true;
@@ -891,7 +891,7 @@ public class SpringCamera : CameraBase
         float y =  input.padState[this.controllingPlayer].ThumbSticks.Right.Y;
         if (y > 0.7f || y < -0.7f)
         {
-            this.Zenith = MathHelper.Clamp(this.Zenith - y * elapseSeconds, this.ZenithMin, this.ZenithMax);
+            this.Zenith = MathHelper.Clamp(this.Zenith - y * elapsedSeconds, this.ZenithMin, this.ZenithMax);
             changed = true;
         }
 
@@ -901,12 +901,12 @@ public class SpringCamera : CameraBase
         {
             if (input.padState[this.controllingPlayer].DPad.Up == ButtonState.Pressed)
             {
-                this.Radius = MathHelper.Clamp(this.Radius - 1000 * elapseSeconds, this.RadiusMin, this.RadiusMax);
+                this.Radius = MathHelper.Clamp(this.Radius - 1000 * elapsedSeconds, this.RadiusMin, this.RadiusMax);
                 changed = true;
             }
             if (input.padState[this.controllingPlayer].DPad.Down == ButtonState.Pressed)
             {
-                this.Radius = MathHelper.Clamp(this.Radius + 1000 * elapseSeconds, this.RadiusMin, this.RadiusMax);
+                this.Radius = MathHelper.Clamp(this.Radius + 1000 * elapsedSeconds, this.RadiusMin, this.RadiusMax);
                 changed = true;
             }
         }
@@ -917,7 +917,7 @@ public class SpringCamera : CameraBase
             {
                 // Rises at 1000 units/s and is clamped so it stops exactly at RadiusMin. It is
                 // never lowered here.
-                this.Radius += 1000 * elapseSeconds;
+                this.Radius += 1000 * elapsedSeconds;
                 if (this.Radius > this.RadiusMin)
                 {
                     this.Radius = this.RadiusMin;
@@ -928,7 +928,7 @@ public class SpringCamera : CameraBase
             if (this.Zenith < this.ZenithMin)
             {
                 // Rises at 1 radian per second, clamped at ZenithMin.
-                this.Zenith += 1 * elapseSeconds;
+                this.Zenith += 1 * elapsedSeconds;
                 if (this.Zenith > this.ZenithMin)
                 {
                     this.Zenith = this.ZenithMin;

@@ -398,19 +398,19 @@ namespace XnaGame
         int FPS;
 
         private int frameCounter = 0;
-        private float elapseTime = 0f;
+        private float elapsedTime = 0f;
 
         void CalculateFPS(GameTime gameTime)
         {
             frameCounter++;
 
-            elapseTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+            elapsedTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             // Counts frames over at least one second. Time above 1000 ms is dropped on reset, so
             // FPS is frames per second or slightly fewer.
-            if (elapseTime >= 1000f)
+            if (elapsedTime >= 1000f)
             {
                 FPS = frameCounter;
-                elapseTime = 0; 
+                elapsedTime = 0; 
                 frameCounter = 0;
             }
         }
